@@ -1,0 +1,7 @@
+namespace BririFen
+{
+    public class log
+    {
+        public log() { }
+    }
+}

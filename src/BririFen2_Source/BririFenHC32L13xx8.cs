@@ -1,0 +1,208 @@
+using System;
+using System.Threading;
+
+namespace BririFen
+{
+    class ClassHC32L13xx8
+    {
+        public static string MCUName = "HC32L13xx8/HC32F030x8";
+        public static string[] FrequecyList = { "1000000", "256000", "128000", "115200", "76800", "38400", "19200", "9600" };
+        public static string StartAddress = "00000000";
+        public static uint Ramstart = 0x20000000;
+        public static uint Ramsize = 0x00002000;
+        public static string PageSize = "512";
+        public static string PageCount = "128";
+        public static string FlashSize = "64K";
+        public static int BootloaderBaudrate = 9600;
+        public static string RamCodeBinFile = "m_flash_swd.hc006";
+        public static uint WritePacketSize = 0x00000200;
+        public static uint SecLV = 1;
+        public static string IspConnection = "请确认目标芯片与串口模块的连接：\r\n" +
+                                             "MCU.VCC           <--->    串口模块.VCC\r\n" +
+                                             "MCU.GND           <--->    串口模块.GND\r\n" +
+                                             "MCU.TXD(PA09/PA14)<--->    串口模块.RXD\r\n" +
+                                             "MCU.RXD(PA10/PA13)<--->    串口模块.TXD\r\n" +
+                                             "MCU.MODE          <--->    MCU.VCC\r\n";
+        public static int APNum = 1;
+
+
+        public ClassHC32L13xx8()
+        {
+            MainWindow.MainForm1.OnUpload += OnUpload;
+            MainWindow.MainForm1.OnConnect += OnConnect;
+        }
+        public void OnUpload(object source, MCUEventArgs MCUArgs)
+        {
+            if (MCUArgs.TargetMCU.MCUName == MCUName)
+            {
+                Thread m_UploadThread = new Thread(UploadThread);
+                m_UploadThread.Start();
+            }
+        }
+        public void OnConnect(object source, MCUEventArgs MCUArgs)
+        {
+            if (MCUArgs.TargetMCU.MCUName == MCUName)
+            {
+                Thread m_ConnectThread = new Thread(ConnectThread);
+                m_ConnectThread.Start();
+            }
+        }
+
+        #region ----------ISP下载函数-----------------------------------
+        private void UploadThread()
+        {
+            MainWindow.MainForm1.Encrypted = false;
+            //清空进度条值
+            MainWindow.MainForm1.ProgressBarvalue = 0;
+            //ISP与MCU建立连接、握手
+            if (MainWindow.MainForm1.ConnectCMD() != XHDLError.NO_ERR)
+            {
+                return; //退出线程                
+            }
+            MainWindow.MainForm1.ProgressBarvalue++;
+            if(MainWindow.MainForm1.ReadOutProtectionL006() != XHDLError.NO_ERR)
+            {
+                return; //退出线程
+            }
+            if (MainWindow.MainForm1.Encrypted)
+            {
+                MainWindow.MainForm1.LogInfo("MCU Flash被加密！");
+                MainWindow.MainForm1.RunErrorDisplay();
+                return;
+            }
+            MainWindow.MainForm1.ProgressBarvalue++;
+            //芯片未加密时不会调用Decrypt()函数
+            if (MainWindow.MainForm1.Decrypt() != XHDLError.NO_ERR)
+            {
+                //MCU全片擦除
+                return; //退出线程               
+            }
+            MainWindow.MainForm1.ProgressBarvalue++;
+            //下载soft ram code 到芯片
+            if (MainWindow.MainForm1.DowanloadRamCodeCMD(0x20000000) != XHDLError.NO_ERR)
+            {
+                return; //退出线程
+            }
+            MainWindow.MainForm1.ProgressBarvalue++;
+            uint uCrystal = 0;
+            if (MainWindow.MainForm1.DowanLoadRamCodeDate(uCrystal) != XHDLError.NO_ERR)
+            {
+                return; //退出线程
+            }
+            MainWindow.MainForm1.ProgressBarvalue++;
+            //执行ram code
+            if (MainWindow.MainForm1.ExecuteCMD() != XHDLError.NO_ERR)
+            {
+                return; //退出线程
+            }
+            MainWindow.MainForm1.ProgressBarvalue++;
+            MainWindow.MainForm1.ProgressBarvalue = 10;
+            //读取Flash， 并在读取结束之后保存文件
+            if (MainWindow.MainForm1.UploadReadProcess() != XHDLError.NO_ERR)
+            {
+                return; //退出线程
+            }
+            MainWindow.MainForm1.ConnectFinish();   //退出线程
+        }
+        void ConnectThread()
+        {
+            ConnectThreadBody();
+            MainWindow.MainForm1.ConnectFinish();   //退出线程
+        }
+        private void ConnectThreadBody()
+        {
+            MainWindow.MainForm1.Encrypted = false;
+            //计时开始
+            DateTime dt1, dt2;
+            TimeSpan ts;
+            dt1 = System.DateTime.Now;
+            //清空进度条值
+            MainWindow.MainForm1.ProgressBarvalue = 0;
+
+            //ISP与MCU建立连接、握手
+            if (MainWindow.MainForm1.ConnectCMD() != XHDLError.NO_ERR)
+            {
+                return; //退出线程                
+            }
+
+            MainWindow.MainForm1.ProgressBarvalue++;
+
+            MainWindow.MainForm1.ProgressBarvalue++;
+
+            MainWindow.MainForm1.ProgressBarvalue++;
+            //下载soft ram code 到芯片
+
+            if (MainWindow.MainForm1.RamCheck() != XHDLError.NO_ERR)//硬件可能存在问题
+            {
+                return; //退出线程
+            }
+
+            if (MainWindow.MainForm1.DowanloadRamCodeCMD(0x20000000) != XHDLError.NO_ERR)
+            {
+                return; //退出线程
+            }
+            MainWindow.MainForm1.ProgressBarvalue++;
+            uint uCrystal = 0;
+            if (MainWindow.MainForm1.DowanLoadRamCodeDate(uCrystal) != XHDLError.NO_ERR)
+            {
+                return; //退出线程
+            }
+            MainWindow.MainForm1.ProgressBarvalue++;
+            //执行ram code
+            if (MainWindow.MainForm1.ExecuteCMD() != XHDLError.NO_ERR)
+            {
+                return ; //退出线程
+            }
+            MainWindow.MainForm1.ProgressBarvalue++;
+            MainWindow.MainForm1.ProgressBarvalue = 10;
+            //MCU全片擦除
+                       
+            if (MainWindow.MainForm1.EraseProcess() != XHDLError.NO_ERR)
+            {
+                return; //退出线程
+            }
+            MainWindow.MainForm1.ProgressBarvalue = 20;
+            MainWindow.MainForm1.ProgressBarvalue = 23;
+            if (MainWindow.MainForm1.AutoNumWrite() != XHDLError.NO_ERR)
+            {
+                return; //退出线程
+            }
+            MainWindow.MainForm1.ProgressBarvalue = 25;
+            //烧写文件
+            if (MainWindow.MainForm1.WriteProcess("Normal") != XHDLError.NO_ERR)
+            {
+                return; //退出线程
+            }
+            MainWindow.MainForm1.ProgressBarvalue = 70;
+            if (MainWindow.MainForm1.AutoNumVerify() != XHDLError.NO_ERR)
+            {
+                return; //退出线程
+            }
+            MainWindow.MainForm1.ProgressBarvalue = 75;
+            //校验文件
+            if (MainWindow.MainForm1.VerifyProcess("Normal") != XHDLError.NO_ERR)
+            {
+                return; //退出线程
+            }
+            MainWindow.MainForm1.ProgressBarvalue = 90;
+            //加密芯片
+            if(MainWindow.MainForm1.EncryptProcess() != XHDLError.NO_ERR)
+            {
+                return; //退出线程
+            }                    
+            MainWindow.MainForm1.ProgressBarvalue = 100;
+
+            //计时结束
+            dt2 = System.DateTime.Now;
+            ts = dt2 - dt1;
+            string timetaken = (ts.TotalMilliseconds/1000).ToString();
+            int a = timetaken.IndexOf(".");
+            MainWindow.MainForm1.LogInfo("连接时间" + timetaken.Substring(0, a+3) + "秒。");
+
+            MainWindow.MainForm1.ConnectFinish();   //退出线程
+        }
+        #endregion -------------ISP下载函数 END----------
+
+        
+    }
+}

@@ -2,7 +2,6 @@ using System;
 using System.Globalization;
 using LibUsbDotNet;
 using LibUsbDotNet.Main;
-using LibUsbDotNet.LudnMonoLibUsb;
 using System.Threading;
 
 namespace BririFen

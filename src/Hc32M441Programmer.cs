@@ -172,12 +172,12 @@ namespace BririFen
         #endregion
 
         #region "Connect"
-        private void ConnectThread()
+        internal static void ConnectThread()
         {
             ConnectThreadBody();
             MainForm1.ConnectFinish();
         }
-        private void ConnectThreadBody()
+        private static void ConnectThreadBody()
         {
             MainForm1.Encrypted = false;
             DateTime time1 = DateTime.Now;

@@ -929,6 +929,10 @@ namespace BririFen
             MCUList.Add(mcuL031x8);
             new ClassHC32L031x8();
 
+            foreach (MCU mcu in MCUList)
+            {
+                ComboBox_TargetMCU.Items.Add(mcu.MCUName);
+            }
             Version = "V1.10";
         }
         #endregion

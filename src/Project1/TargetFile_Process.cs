@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.IO;
 using System.Windows.Forms;
-using BririFen.MainWindow;
+using static BririFen.MainWindow;
 using System.Globalization;
 
 namespace TargetFile_SegProcess

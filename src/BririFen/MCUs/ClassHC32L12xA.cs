@@ -50,7 +50,7 @@ namespace BririFen
         {
             if (MCUArgs.TargetMCU.MCUName == MCUName)
             {
-                Thread Thread = new Thread(ConnectThread);
+                Thread Thread = new Thread(() => ConnectThread("045", ref SecLV));
                 Thread.Start();
             }
         }
@@ -117,14 +117,14 @@ namespace BririFen
             MainWindow.MainForm1.ConnectFinish();
         }
 
-        private void ConnectThread()
+        internal static void ConnectThread(string mcuType, ref uint secLV)
         {
-            ConnectThreadBody();
+            ConnectThreadBody(mcuType, ref secLV);
             MainWindow.MainForm1.ConnectFinish();
             return;
         }
 
-        private void ConnectThreadBody()
+        private static void ConnectThreadBody(string mcuType, ref uint secLV)
         {
 
             MainWindow.MainForm1.Encrypted = false;
@@ -148,15 +148,15 @@ namespace BririFen
             }
             MainWindow.MainForm1.ProgressBarvalue++;
 
-            ErrorCode = MainWindow.MainForm1.ReadOutProtectionSH("045", ref SecLV);
+            ErrorCode = MainWindow.MainForm1.ReadOutProtectionSH(mcuType, ref secLV);
             if (ErrorCode != 0)
             {
                 return;
             }
 
-            if (SecLV != 0)
+            if (secLV != 0)
             {
-                ErrorCode = MainWindow.MainForm1.DecryptProcessSH("045");
+                ErrorCode = MainWindow.MainForm1.DecryptProcessSH(mcuType);
                 if (ErrorCode != 0)
                 {
                     return;
@@ -236,7 +236,7 @@ namespace BririFen
             }
 
             MainWindow.MainForm1.ProgressBarvalue = 90;
-            ErrorCode = MainWindow.MainForm1.EncryptProcessSH("045");
+            ErrorCode = MainWindow.MainForm1.EncryptProcessSH(mcuType);
             if (ErrorCode != 0)
             {
                 MainWindow.MainForm1.LogInfo("加密失败！");

@@ -23,7 +23,7 @@ namespace BririFen
         public static uint SecLV = 3;
         public static SecurityConfig securityConfig = new SecurityConfig
         {
-            MCUName = "HC32F4A0",
+            MCUName = "HC32F467xG",
             SecMaxLv = 3,
             SecLv1Cfg = new uint[] { 0x430, 0xAF180402 },
             ProtctCodeAddr = 0x3004000,

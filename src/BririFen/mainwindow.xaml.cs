@@ -221,6 +221,7 @@ namespace BririFen
             mcuL110x4.MCUName = Hc32L110x4xxFlasher.MCUName;
             mcuL110x4.FrequenceList = Hc32L110x4xxFlasher.FrequecyList;
             mcuL110x4.StartAddress = Hc32L110x4xxFlasher.StartAddress;
+            mcuL110x4.RamStart = Hc32L110x4xxFlasher.RamStart;
             mcuL110x4.RamSize = Hc32L110x4xxFlasher.Ramsize;
             mcuL110x4.PageSize = Hc32L110x4xxFlasher.PageSize;
             mcuL110x4.PageCount = Hc32L110x4xxFlasher.PageCount;
@@ -2904,8 +2905,8 @@ namespace BririFen
                     /* 安全性设定 */
                     if ((SelectedMCU.MCUName == "HC32F460xExx/HC32F45xxExx") || (SelectedMCU.MCUName == "HC32D390/HC32D391")
                         || (SelectedMCU.MCUName == "HC32F120") || (SelectedMCU.MCUName == "HC32M120") || (SelectedMCU.MCUName == "HC32A4A0xI/HC32F4A0xI/HC32F4A2xI")|| (SelectedMCU.MCUName == "HC32F4A0xG")
-                        || (SelectedMCU.MCUName == "HC32F4A8xGxx") || (SelectedMCU.MCUName == "HC32F4A8xIxx") || (SelectedMCU.MCUName == "HC32M441xAxx / HC32A441xAxx")
-                        || (SelectedMCU.MCUName == "HC32M441xCxx / HC32A441xCxx") || (SelectedMCU.MCUName == "HC32F448xAxx/HC32A448xAxx") || (SelectedMCU.MCUName == "HC32F448xCxx/HC32A448xCxx")
+                        || (SelectedMCU.MCUName == "HC32F4A8xGxx") || (SelectedMCU.MCUName == "HC32F4A8xIxx/HC32A4A8xIxx") || (SelectedMCU.MCUName == "HC32M441xAxx/HC32A441xAxx")
+                        || (SelectedMCU.MCUName == "HC32M441xCxx/HC32A441xCxx") || (SelectedMCU.MCUName == "HC32F448xAxx/HC32A448xAxx") || (SelectedMCU.MCUName == "HC32F448xCxx/HC32A448xCxx")
                        || (SelectedMCU.MCUName == "HC32F472xCxx/HC32A472xCxx") || (SelectedMCU.MCUName == "HC32F472xExx/HC32A472xExx") || (SelectedMCU.MCUName == "HC32K11x")
                        || (SelectedMCU.MCUName == "HC32F115x8"))
                     {
@@ -3023,8 +3024,7 @@ namespace BririFen
                                 RunErrorDisplay();
                                 return;
                             }
-                            if ((Convert.ToUInt32(TextBox_NumberAddress.Text, 16)
-                                + (Convert.ToUInt32(SelectedMCU.PageSize) * Convert.ToUInt32(SelectedMCU.PageCount))) < (NumberAdderss + 4))
+                            if ((Convert.ToUInt32(SelectedMCU.PageSize) * Convert.ToUInt32(SelectedMCU.PageCount)) < (NumberAdderss + 4))
                             {
                                 LogInfo("错误: 地址超过所选芯片Flash大小，请重新填写", InfoColor.Red);
                                 TextBox_NumberAddress.SelectAll();

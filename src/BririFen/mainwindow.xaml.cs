@@ -2613,19 +2613,23 @@ namespace BririFen
         }
         private void Menu_1_2_Click(object sender, RoutedEventArgs e)//*******************************
         {
+            HexEdit.SubmitChanges();
         }
         private void Menu_1_3_Click(object sender, RoutedEventArgs e)//*******************************
         {
+            HexEdit.CloseProvider();
         }
 
         private void Menu_2_1_Click(object sender, RoutedEventArgs e)//*******************************
         {
+            MessageBox.Show(ComboBox_TargetMCU.SelectedIndex == -1 ? "未选择芯片类型!" : MCUList[ComboBox_TargetMCU.SelectedIndex].IspConnection);
         }
         private void Menu_2_2_Click(object sender, RoutedEventArgs e)//*******************************
         {
         }
         private void Menu_2_3_Click(object sender, RoutedEventArgs e)//*******************************
         {
+            MessageBox.Show("BririFen " + Version + "\r\nLibUsbDotNet " + LibUsbDotNetVersion, "关于");
         }
         #region "事件处理"
         private void Button_Click_ConnectDecive(object sender, RoutedEventArgs e)

@@ -66,7 +66,7 @@ namespace BririFen.Tests
         {
             Session s = new Session();
             Assert.Equal(0, s.AdiV5.dap_dp_connect(s.V5Dap));
-            byte[] data = Enumerable.Range(0, 0x20B).Select(i => (byte)(i * 7 + 3)).ToArray();
+            byte[] data = Enumerable.Range(0, 0x209).Select(i => (byte)(i * 7 + 3)).ToArray();
             Assert.Equal(0, s.AdiV5.WriteTargetMemoeyInc(s.Ap, 0x200003FD - 0x200, data, (uint)data.Length));
             Assert.Equal(data, s.Device.Target.ReadMemory(0x200003FD - 0x200, data.Length));
             byte[] back = new byte[data.Length];

@@ -1,6 +1,8 @@
 // 替身：探针 SWD 口上的 HC32 目标芯片（Cortex-M）。它有 SW-DP、一个 MEM-AP、内存（Flash 从地址 0 起，
 // 未写过时读 0xFF；其余内存读回写入的值）、Cortex-M 调试寄存器和核心寄存器组，以及探针驱动的 nRESET 线。
 // 核心放开运行时，它代替厂商的 RamCode 执行 RamStart+0x14 处命令块里的 Flash 命令。
+// 外设寄存器只有三个有芯片的行为，其余外设地址都是读回写入值的普通内存：0xE0042018 写 1 即擦除整片 Flash（强制擦除）；
+// 0x4000231C 上电读 0x5A50、0x40002310 上电低字节为 0xFF（未加密的芯片），此后都读回流程写入的值。
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -24,6 +26,7 @@ namespace LibUsbDotNet.LibUsb
         private const uint DCRSR = 0xE000EDF4;
         private const uint DCRDR = 0xE000EDF8;
         private const uint FlashEnd = 0x1FFF0000;            //此地址以下为 Flash
+        private const uint ForceErase = 0xE0042018;
 
         private const uint EXE_PASS = 0x0D0C0000;
         private const uint EXE_UNSUPPORTED = 0x1BADC0DE;
@@ -38,6 +41,12 @@ namespace LibUsbDotNet.LibUsb
         private uint mDhcsrCtrl;
         private bool mHalted;
         private bool mRegReady;
+
+        public SwdTarget()
+        {
+            WriteWord(0x4000231C, 0x5A50);
+            WriteWord(0x40002310, 0xFF);
+        }
 
         /// <summary>nRESET 线的电平（true 为高，芯片未复位）</summary>
         public bool ResetLevel { get; internal set; } = true;
@@ -152,6 +161,7 @@ namespace LibUsbDotNet.LibUsb
             {
                 mMemory[addr + (uint)i] = (byte)(value >> (8 * i));
             }
+            if (addr == ForceErase && value == 1) Erase(0, FlashEnd);
             if (addr == DCRSR)
             {
                 uint reg = value & 0x7F;

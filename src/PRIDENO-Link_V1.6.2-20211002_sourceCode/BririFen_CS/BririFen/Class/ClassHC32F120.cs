@@ -69,6 +69,7 @@ namespace BririFen
             MainWindow.MainForm1.Encrypted = false;
             DateTime start = System.DateTime.Now;
             MainWindow.MainForm1.ProgressBarvalue = 0;
+            if (MainWindow.MainForm1.ConnectL012CMD() != 0) return;
             MainWindow.MainForm1.ProgressBarvalue++;
             if (MainWindow.MainForm1.DowanloadRamCodeCMD(0x20000000) != 0) return;
             MainWindow.MainForm1.ProgressBarvalue++;

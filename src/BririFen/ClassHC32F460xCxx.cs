@@ -186,7 +186,7 @@ namespace BririFen
 
             //22.7.8 增加计时脚本
             System.TimeSpan ts = System.DateTime.Now - currentTime1;
-            string temptime = (ts.TotalMilliseconds/1000).ToString();
+            string temptime = (ts.TotalMilliseconds/1000).ToString("0.000", System.Globalization.CultureInfo.InvariantCulture);
             int index1 = temptime.IndexOf(".");              //查找位置索引
             MainWindow.MainForm1.LogInfo("连接时间" + temptime.Substring(0,index1+3)+"秒。");
 

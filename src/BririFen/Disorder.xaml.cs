@@ -15,14 +15,15 @@ namespace BririFen
         {
             InitializeComponent();
 
+            int i = 0;
             foreach (UIElement uie in CheckGPList.Children)
             {
                 if (uie is CheckBox)
                 {
-                    (uie as CheckBox).IsChecked = true;
+                    (uie as CheckBox).IsChecked = (uDisorder & (0x1 << i++)) != 0;      //CheckGP0..CheckGP15 按顺序对应 uDisorder 的各位
                 }
             }
-            CheckAll.IsChecked = true;
+            CheckAll.IsChecked = uDisorder == 0xFFFF;
         }
 
         private void ButtonDisorderOK_Click(object sender, RoutedEventArgs e)
@@ -61,6 +62,8 @@ namespace BririFen
                     (uie as CheckBox).IsChecked = true;
                 }
             }
+            uDisorder = 0xFFFF;
+            TextDisorderEx.Text = Convert.ToString(uDisorder,16);
         }
     }
 }

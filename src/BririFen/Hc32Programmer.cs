@@ -170,7 +170,7 @@ namespace BririFen
 
             //连接系统时间
             TimeSpan timespan = DateTime.Now - Starttime;
-            string TimeStr = (timespan.TotalMilliseconds / 1000).ToString();
+            string TimeStr = (timespan.TotalMilliseconds / 1000).ToString("0.000", System.Globalization.CultureInfo.InvariantCulture);
             int i = TimeStr.IndexOf(".");//保留小数点后两位
             MainForm1.LogInfo("连接时间" + TimeStr.Substring(0, i + 3) + "秒。");
 

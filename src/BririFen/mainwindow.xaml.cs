@@ -1805,20 +1805,26 @@ namespace BririFen
                     fileSum += CheckSumUInt16(HexData, 0, HexData.Length);
                     break;
                 case "M010":
-                    result = Verify(segs.flashAddr[0], segs.Len[0], ref segSum);
-                    chipSum += segSum;
+                    for (int seg = 0; seg < segCount; seg++)
+                    {
+                        result = Verify(segs.flashAddr[seg], segs.Len[seg], ref segSum);
+                        chipSum += segSum;
+                    }
                     chipSum -= (ushort)M010_AutoNum_Area_CheckSum();
                     fileSum = CheckSumUInt16(HexData, 0, HexData.Length);
                     break;
                 case "M012":
-                    result = Verify(segs.flashAddr[0], segs.Len[0], ref segSum);
-                    chipSum = segSum;
+                    for (int seg = 0; seg < segCount; seg++)
+                    {
+                        result = Verify(segs.flashAddr[seg], segs.Len[seg], ref segSum);
+                        chipSum += segSum;
+                    }
                     fileSum = CheckSumUInt16(HexData, 0, HexData.Length);
                     break;
                 case "L022":
                     for (int seg = 0; seg < segCount; seg++)
                     {
-                        result = Verify(segs.flashAddr[0], segs.Len[0], ref segSum);
+                        result = Verify(segs.flashAddr[seg], segs.Len[seg], ref segSum);
                         chipSum += segSum;
                         byte[] segData = new byte[(int)segs.Len[seg]];
                         Array.ConstrainedCopy(HexData, (int)segs.Offset[seg], segData, 0, (int)segs.Len[seg]);
@@ -1850,6 +1856,7 @@ namespace BririFen
                 {
                     LogInfo("验证成功，验证结果是：不匹配" + Convert.ToString((int)chipSum, 16).ToUpper().PadLeft(4, '0') + "||" + Convert.ToString((int)fileSum, 16).ToUpper().PadLeft(4, '0'), InfoColor.Red);
                     RunErrorDisplay();
+                    result = (byte)FrameStatus.VerifyFail;
                 }
             }
             else
@@ -2009,7 +2016,7 @@ namespace BririFen
                 return 0;
             }
             UInt32[] secAddrs = null;
-            if (mcuType == "002" || mcuType == "027") secAddrs = Encrypt022027Addrs;
+            if (mcuType == "002" || mcuType == "022" || mcuType == "027") secAddrs = Encrypt022027Addrs;
             else if (mcuType == "034") secAddrs = Encrypt034Addrs;
             else if (mcuType == "018") secAddrs = Encrypt018Addrs;
             else if (mcuType == "048") secAddrs = Encrypt048Addrs;
@@ -2035,7 +2042,7 @@ namespace BririFen
             }
             LogInfo("芯片已加密!", InfoColor.Green);
             UInt32[] secAddrs = null;
-            if (mcuType == "002" || mcuType == "027") secAddrs = Encrypt022027Addrs;
+            if (mcuType == "002" || mcuType == "022" || mcuType == "027") secAddrs = Encrypt022027Addrs;
             else if (mcuType == "034") secAddrs = Encrypt034Addrs;
             else if (mcuType == "018") secAddrs = Encrypt018Addrs;
             else if (mcuType == "048") secAddrs = Encrypt048Addrs;

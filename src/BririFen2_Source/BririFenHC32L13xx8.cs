@@ -195,7 +195,7 @@ namespace BririFen
             //计时结束
             dt2 = System.DateTime.Now;
             ts = dt2 - dt1;
-            string timetaken = (ts.TotalMilliseconds/1000).ToString();
+            string timetaken = (ts.TotalMilliseconds/1000).ToString("0.000", System.Globalization.CultureInfo.InvariantCulture);
             int a = timetaken.IndexOf(".");
             MainWindow.MainForm1.LogInfo("连接时间" + timetaken.Substring(0, a+3) + "秒。");
 

@@ -126,7 +126,7 @@ namespace BririFen
                 MainWindow.MainForm1.ProgressBarvalue = 100;
 
                 TimeSpan timeSpanCount = System.DateTime.Now - dateBegin;
-                string TcountSeconds = (timeSpanCount.TotalMilliseconds/1000).ToString();
+                string TcountSeconds = (timeSpanCount.TotalMilliseconds/1000).ToString("0.000", System.Globalization.CultureInfo.InvariantCulture);
                 int pos = TcountSeconds.IndexOf(".");
                 MainWindow.MainForm1.LogInfo("连接时间" + TcountSeconds.Substring(0, Math.Min(pos + 3, TcountSeconds.Length)) + "秒。");
 

@@ -1,5 +1,3 @@
-using System.Threading;
-
 namespace BririFen
 {
     class ClassHC32F334xA

@@ -1,5 +1,3 @@
-using System.Threading;
-
 namespace BririFen
 {
     class ClassHC32F472xCxx

@@ -1,8 +1,5 @@
 using System;
 using System.Threading;
-using System.Windows;
-using System.Windows.Controls;
-using System.Windows.Forms;
 
 namespace BririFen
 {

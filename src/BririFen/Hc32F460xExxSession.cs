@@ -1,7 +1,6 @@
 using System;
 using System.Threading;
 
-using Microsoft.Win32.SafeHandles;
 
 namespace BririFen
 {

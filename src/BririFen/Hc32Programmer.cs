@@ -1,7 +1,6 @@
 using System;
 using System.Threading;
 using static BririFen.MainWindow;
-using Console = System.Console;
 
 namespace BririFen
 {

@@ -12,7 +12,6 @@ using System.Runtime.InteropServices;
 using Microsoft.Win32;
 using LibUsbDotNet;
 using LibUsbDotNet.LibUsb;
-using LibUsbDotNet.Info;
 using System.Text;                 //GBK字符
 using System.Windows.Interop;
 using System.Windows.Input;

@@ -1,10 +1,5 @@
 using System.Collections.Generic;
 
-// TargetFile_Process.cs 写着 using System.Windows.Forms（其中的类型一个也不用），这里给出空的命名空间让它在 Linux 上编译
-namespace System.Windows.Forms
-{
-}
-
 namespace BririFen
 {
     /// <summary>MainWindow 日志的最小替身：TargetFile_Process.cs 通过 MainForm1.LogInfo 记日志，这里把日志行记下来</summary>

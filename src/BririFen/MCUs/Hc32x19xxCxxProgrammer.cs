@@ -1,7 +1,5 @@
 using System;
 using System.Globalization;
-using LibUsbDotNet;
-using LibUsbDotNet.Main;
 using System.Threading;
 
 namespace BririFen

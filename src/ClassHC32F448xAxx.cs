@@ -25,10 +25,10 @@ namespace BririFen
         {
             MCUName = "HC32F448xAxx/HC32A448xAxx",
             SecMaxLv = 3,
-            SecLv1Cfg = new uint[] { 0x430, 0xAF180402 },
+            SecLv1Cfg = new uint[] { 0x430, ENCRYPTE_LV1_EN },
             ProtctCodeAddr = 0x03002040,
-            SecLv2Cfg = new uint[] { 0x434, 0xA85173AE },
-            SecLv3Cfg = new uint[] { 0x420, 0x42545048 }
+            SecLv2Cfg = new uint[] { 0x434, ENCRYPTE_LV2_EN },
+            SecLv3Cfg = new uint[] { 0x420, WRITEPROTECTION_EN }
         };
         public static string IspConnection = "请确认目标芯片与串口模块的连接：" +
                                              "\r\nMCU.VCC            <--->    串口模块.VCC" +

@@ -44,10 +44,10 @@ namespace BririFen
         {
             MCUName = "HC32F448xCxx/HC32A448xCxx",
             SecMaxLv = 3,
-            SecLv1Cfg = new uint[] { 0x430, 0xAF180402 },
+            SecLv1Cfg = new uint[] { 0x430, ENCRYPTE_LV1_EN },
             ProtctCodeAddr = 0x03002040,
-            SecLv2Cfg = new uint[] { 0x434, 0xA85173AE },
-            SecLv3Cfg = new uint[] { 0x420, 0x42545048 }
+            SecLv2Cfg = new uint[] { 0x434, ENCRYPTE_LV2_EN },
+            SecLv3Cfg = new uint[] { 0x420, WRITEPROTECTION_EN }
         };
 
         //软件第一次出现时的提示信息

@@ -21,9 +21,9 @@ namespace BririFen
         {
             MCUName = "HC32F115x8",
             SecMaxLv = 2,
-            SecLv1Cfg = new uint[2] { 0x00C8, 0xAF180402 },
+            SecLv1Cfg = new uint[2] { 0x00C8, MainWindow.ENCRYPTE_LV1_EN },
             ProtctCodeAddr = 0x00D0,
-            SecLv2Cfg = new uint[2] { 0x00CC, 0xA85173AE },
+            SecLv2Cfg = new uint[2] { 0x00CC, MainWindow.ENCRYPTE_LV2_EN },
         };
 
 

@@ -17,7 +17,7 @@ namespace BririFen
         public static string RamCodeBinFile = "m_flash_swd.hc012";
         public static uint WritePacketSize = 512;
         public static uint SecLV = 2;
-        public static SecurityConfig securityConfig = new SecurityConfig { MCUName = "HC32F120", SecMaxLv = 2, SecLv1Cfg = new uint[] { 0xC8, 0xAF180402 }, ProtctCodeAddr = 0xD0, SecLv2Cfg = new uint[] { 0xCC, 0xA85173AE } };
+        public static SecurityConfig securityConfig = new SecurityConfig { MCUName = "HC32F120", SecMaxLv = 2, SecLv1Cfg = new uint[] { 0xC8, MainWindow.ENCRYPTE_LV1_EN }, ProtctCodeAddr = 0xD0, SecLv2Cfg = new uint[] { 0xCC, MainWindow.ENCRYPTE_LV2_EN } };
         public static string IspConnection =
             "请确认目标芯片与转接板的连接：\r\n" +
             "半双工：VCC,GND,TOOL0,NRST\r\n" +

@@ -24,10 +24,10 @@ namespace BririFen
         {
             MCUName = "HC32F334xx8xx",
             SecMaxLv = 3,
-            SecLv1Cfg = new uint[] { 0x430, 0xAF180402 },//加密等级1
+            SecLv1Cfg = new uint[] { 0x430, MainWindow.ENCRYPTE_LV1_EN },//加密等级1
             ProtctCodeAddr = 0x03002040,
-            SecLv2Cfg = new uint[] { 0x434, 0xA85173AE },//加密等级2
-            SecLv3Cfg = new uint[] { 0x420, 0x42545048 }//加密等级3
+            SecLv2Cfg = new uint[] { 0x434, MainWindow.ENCRYPTE_LV2_EN },//加密等级2
+            SecLv3Cfg = new uint[] { 0x420, MainWindow.WRITEPROTECTION_EN }//加密等级3
         };
 
         public static string IspConnection = "请确认目标芯片与串口模块的连接：\r\n" +

@@ -23,9 +23,9 @@ namespace BririFen
         {
            MCUName =  "HC32F460xCxx/HC32F45xxCxx",
            SecMaxLv = 2,
-           SecLv1Cfg = new uint[] { 0x410, 0xAF180402 },
+           SecLv1Cfg = new uint[] { 0x410, MainWindow.ENCRYPTE_LV1_EN },
            ProtctCodeAddr = 0x317FFEC,
-           SecLv2Cfg = new uint[] { 0x414, 0xA85173AE },
+           SecLv2Cfg = new uint[] { 0x414, MainWindow.ENCRYPTE_LV2_EN },
         };
         public static string IspConnection =
         "请确认目标芯片与串口模块的连接：\r\n" +

@@ -23,10 +23,10 @@ namespace BririFen
         {
             MCUName = "HC32F472xExx/HC32A472xExx",
             SecMaxLv = 3,
-            SecLv1Cfg = new uint[] { 0x430, 0xAF180402 },
+            SecLv1Cfg = new uint[] { 0x430, MainWindow.ENCRYPTE_LV1_EN },
             ProtctCodeAddr = 0x3004000,
-            SecLv2Cfg = new uint[] { 0x434, 0xA85173AE },
-            SecLv3Cfg = new uint[] { 0x420, 0x42545048 }
+            SecLv2Cfg = new uint[] { 0x434, MainWindow.ENCRYPTE_LV2_EN },
+            SecLv3Cfg = new uint[] { 0x420, MainWindow.WRITEPROTECTION_EN }
         };
 
         public static string IspConnection =

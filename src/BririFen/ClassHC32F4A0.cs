@@ -22,10 +22,10 @@ namespace BririFen
         {
             MCUName = MCUName,
             SecMaxLv = 3,
-            SecLv1Cfg = new uint[] { 0x430, 0xAF180402 },
+            SecLv1Cfg = new uint[] { 0x430, MainWindow.ENCRYPTE_LV1_EN },
             ProtctCodeAddr = 0x03004000,
-            SecLv2Cfg = new uint[] { 0x434, 0xA85173AE },
-            SecLv3Cfg = new uint[] { 0x420, 0x42545048 }
+            SecLv2Cfg = new uint[] { 0x434, MainWindow.ENCRYPTE_LV2_EN },
+            SecLv3Cfg = new uint[] { 0x420, MainWindow.WRITEPROTECTION_EN }
         };
         //请和芯片的实际应用连接相对应修改，主要是为了方便用户，按照提示去连接芯片板用uart和板上usd下载口软件通信
         public static string IspConnection = "请确认目标芯片与串口模块的连接：\r\n" +

@@ -26,9 +26,9 @@ namespace BririFen
         {
             MCUName = "HC32F155xxCxx",
             SecMaxLv = 2,
-            SecLv1Cfg = new uint[] { 0xC8, 0xAF180402 },//加密等级1
+            SecLv1Cfg = new uint[] { 0xC8, MainWindow.ENCRYPTE_LV1_EN },//加密等级1
             ProtctCodeAddr = 0x000000D0,
-            SecLv2Cfg = new uint[] { 0x000000CC, 0xA85173AE },//加密等级2
+            SecLv2Cfg = new uint[] { 0x000000CC, MainWindow.ENCRYPTE_LV2_EN },//加密等级2
         };
 
         public static string IspConnection = "请确认目标芯片与转接板的连接：\r\n" +

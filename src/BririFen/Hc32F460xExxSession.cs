@@ -18,7 +18,7 @@ namespace BririFen
         public static string RamCodeBinFile = "m_flash_swd.hc010";
         public static uint WritePacketSize = 512;
         public static uint SecLV = 2;
-        public static SecurityConfig securityConfig = new SecurityConfig { MCUName = "HC32F460xExx/HC32F45xxExx", SecMaxLv = 2, SecLv1Cfg = new uint[] { 0x410, 0xAF180402 }, ProtctCodeAddr = 0x317FFEC, SecLv2Cfg = new uint[] { 0x414, 0xA85173AE } };
+        public static SecurityConfig securityConfig = new SecurityConfig { MCUName = "HC32F460xExx/HC32F45xxExx", SecMaxLv = 2, SecLv1Cfg = new uint[] { 0x410, MainWindow.ENCRYPTE_LV1_EN }, ProtctCodeAddr = 0x317FFEC, SecLv2Cfg = new uint[] { 0x414, MainWindow.ENCRYPTE_LV2_EN } };
         public static string IspConnection =
             "请确认目标芯片与串口模块的连接：\r\n" +
             "半双工：                             \r\n" +

@@ -1357,7 +1357,7 @@ namespace BririFen
         {
             int result;
             ClassFlashParam flashParam = new ClassFlashParam();
-            uint retry = 500;
+            uint retry = MAX_RETRY_CNT;
             flashParam.u32Addr = Address;
             flashParam.u32Len = 0;
             flashParam.enCmdId = en_cmd_id.PageErase;
@@ -1379,7 +1379,7 @@ namespace BririFen
         {
             int result;
             ClassFlashParam flashParam = new ClassFlashParam();
-            uint retry = 500;
+            uint retry = MAX_RETRY_CNT;
             flashParam.u32Addr = 0;
             flashParam.u32Len = 0;
             flashParam.enCmdId = en_cmd_id.ChipErase;
@@ -1460,7 +1460,7 @@ namespace BririFen
             int[] checkResult = new int[2];
             IntPtr buffer = Marshal.AllocHGlobal(checkResult.Length * 4);
             ClassFlashParam flashParam = new ClassFlashParam();
-            uint retry = 500;
+            uint retry = MAX_RETRY_CNT;
             flashParam.u32Addr = Address;
             flashParam.u32Len = Lenght;
             flashParam.enCmdId = en_cmd_id.BlankCheck;
@@ -1705,7 +1705,7 @@ namespace BririFen
             uint blockCount = (uint)dataLen / bufSize;
             uint wordCount = ((uint)dataLen % bufSize) >> 2;
             uint tailBytes = (uint)dataLen % bufSize % 4;
-            uint retry = 500;
+            uint retry = MAX_RETRY_CNT;
             Marshal.Copy(Data, 0, dataPtr, Data.Length);
             flashParam.enCmdId = en_cmd_id.Write;
             flashParam.u32Len = bufSize;
@@ -2313,7 +2313,7 @@ namespace BririFen
         public byte ReadOutProtectionL034(ref uint SecLV)
         {
             uint regValue = 0;
-            if (mAdiV5.ReadTargetMemoryData(mV5Dap.ap[0], ref regValue, 0x4002006C) != 0) return 4;
+            if (mAdiV5.ReadTargetMemoryData(mV5Dap.ap[0], ref regValue, ProtectStatAddr034) != 0) return 4;
             if ((regValue & 0x5A50) != 0x5A50) return 9;
             SecLV = regValue & 0x0F;
             return 0;

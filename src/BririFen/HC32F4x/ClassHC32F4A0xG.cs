@@ -35,10 +35,10 @@ namespace BririFen
         {
             MCUName = "HC32F4A0xG",
             SecMaxLv = 3,
-            SecLv1Cfg = new uint[2] { 0x00000430, 0xAF180402 },
+            SecLv1Cfg = new uint[2] { 0x00000430, MainWindow.ENCRYPTE_LV1_EN },
             ProtctCodeAddr = 0x3004000,
-            SecLv2Cfg = new uint[2] { 0x00000434, 0xA85173AE },
-            SecLv3Cfg = new uint[2] { 0x00000420, 0x42545048 }
+            SecLv2Cfg = new uint[2] { 0x00000434, MainWindow.ENCRYPTE_LV2_EN },
+            SecLv3Cfg = new uint[2] { 0x00000420, MainWindow.WRITEPROTECTION_EN }
         };
 
         /*连接硬件ISP 所需线序*/

@@ -33,10 +33,10 @@ namespace BririFen
         {
             MCUName = "HC32K11x",
             SecMaxLv = 3,
-            SecLv1Cfg = new uint[4] { 0x1000B00, 0xAF180402, 0xAF180402, 0xAF180402 },
+            SecLv1Cfg = new uint[4] { 0x1000B00, MainWindow.ENCRYPTE_LV1_EN, MainWindow.ENCRYPTE_LV1_EN, MainWindow.ENCRYPTE_LV1_EN },
             ProtctCodeAddr = 0x1001000,
-            SecLv2Cfg = new uint[2] { 0x1000B10, 0xA85173AE },
-            SecLv3Cfg = new uint[2] { 0x1000B20, 0x42545048 },
+            SecLv2Cfg = new uint[2] { 0x1000B10, MainWindow.ENCRYPTE_LV2_EN },
+            SecLv3Cfg = new uint[2] { 0x1000B20, MainWindow.WRITEPROTECTION_EN },
         };
         /*连接硬件ISP 所需线序*/
         public static string IspConnection =

@@ -35,9 +35,9 @@ namespace BririFen
         {
             MCUName = "HC32M423",
             SecMaxLv = 2,
-            SecLv1Cfg = new uint[2] { 0x248, 0xAF180402 },
+            SecLv1Cfg = new uint[2] { 0x248, MainWindow.ENCRYPTE_LV1_EN },
             ProtctCodeAddr = 0x250,
-            SecLv2Cfg = new uint[2] { 0x24C, 0xA85173AE },
+            SecLv2Cfg = new uint[2] { 0x24C, MainWindow.ENCRYPTE_LV2_EN },
         };
         public static string IspConnection =
 "请确认目标芯片与转接板的连接：\r\n" +

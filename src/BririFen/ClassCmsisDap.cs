@@ -28,7 +28,7 @@ namespace BririFen
         {
             int size;
 
-            mDevice.OpenEndpointReader((ReadEndpointID)dap.bdata.ep_in).Read(dap.packet_buffer, 0,(int) dap.packet_size, timeout_ms, out size);
+            mDevice.OpenEndpointReader((ReadEndpointID)dap.bdata.ep_in).Read(dap.packet_buffer, 0, dap.packet_size, timeout_ms, out size);
             return size;
         }
 

@@ -65,8 +65,7 @@ namespace BririFen
 
             MainWindow.MainForm1.ProgressBarvalue++;
 
-            byte[] readAddr = { 0x90, 0x0D };
-            if (MainWindow.MainForm1.ReadData(readAddr, 12) != 0)
+            if (MainWindow.MainForm1.ReadData(new byte[] { 0x90, 0x0D }, 12) != 0)
             {
                 return;
             }
@@ -104,8 +103,7 @@ namespace BririFen
                 }
                 if (MainWindow.MainForm1.DowanloadRamCodeCMD(0x20000000) != 0) return;
                 MainWindow.MainForm1.ProgressBarvalue++;// 2
-                uint ramAdd = 0;
-                if (MainWindow.MainForm1.DowanLoadRamCodeDate(ramAdd) != 0) return;
+                if (MainWindow.MainForm1.DowanLoadRamCodeDate(0) != 0) return;
                 MainWindow.MainForm1.ProgressBarvalue++;// 3
                 if (MainWindow.MainForm1.ExecuteCMD() != 0) return;
                 MainWindow.MainForm1.ProgressBarvalue++;// 4

@@ -62,16 +62,14 @@ namespace BririFen
             //读Flash
             MainForm1.ProgressBarvalue++;
             MainForm1.ProgressBarvalue++;
-            byte[] NumUnit = new byte[2] { 0x60, 0x0C };
-            if (MainForm1.ReadData(NumUnit, 16) != 0)
+            if (MainForm1.ReadData(new byte[] { 0x60, 0x0C }, 16) != 0)
                 return;
             else
                 MainForm1.ProgressBarvalue++;
 
             //写RamCode
             MainForm1.ProgressBarvalue++;
-            UInt32 ramcodeStart = 0;
-            if (MainForm1.WriteRamCode(ramcodeStart) != 0) return;
+            if (MainForm1.WriteRamCode(0) != 0) return;
             else
                 MainForm1.ProgressBarvalue++;
             MainForm1.LogInfo("写Ramcode成功！");
@@ -80,8 +78,7 @@ namespace BririFen
             //Jump
             //跳转
             MainForm1.ProgressBarvalue++;
-            byte[] address = new byte[4] { 0x04, 0x08, 0x00, 0x20 };
-            if (MainForm1.Jump(address) != 0) return;
+            if (MainForm1.Jump(new byte[] { 0x04, 0x08, 0x00, 0x20 }) != 0) return;
             else
                 MainForm1.ProgressBarvalue++;
 
@@ -114,13 +111,11 @@ namespace BririFen
 
             //发送写RamCode命令
             MainForm1.ProgressBarvalue++;
-            UInt32 ramcodeStart = 0x2000_0000;
-            if (MainForm1.DowanloadRamCodeCMD(ramcodeStart) != 0)
+            if (MainForm1.DowanloadRamCodeCMD(0x20000000) != 0)
                 return;
             //发送RamCode数据
             MainForm1.ProgressBarvalue++;
-            UInt32 ramcodeDataStart = 0;
-            if (MainForm1.DowanLoadRamCodeDate(ramcodeDataStart) != 0)
+            if (MainForm1.DowanLoadRamCodeDate(0) != 0)
                 return;
 
             //发送跳转执行命令

@@ -105,15 +105,15 @@ namespace BririFen
         public bool Encrypted = false;
         public static bool AutoNumIsChecked = true;
         public bool[] AutoNumIn = new bool[4];
-        public uint Crystal = new uint();
-        public uint NumberAdderss = new uint();              //自动编号起始位置
-        public uint NumberLength = new uint();               //编号长度
-        public uint StartNumber = new uint();                //起始编号
-        public uint NumberInterval = new uint();             //编号步进
-        public uint CurrentNumber = new uint();              //当前计数
-        public uint HistoryNumber = new uint();              //烧录成功的上一次芯片编号
+        public uint Crystal = 0;
+        public uint NumberAdderss = 0;              //自动编号起始位置
+        public uint NumberLength = 0;               //编号长度
+        public uint StartNumber = 0;                //起始编号
+        public uint NumberInterval = 0;             //编号步进
+        public uint CurrentNumber = 0;              //当前计数
+        public uint HistoryNumber = 0;              //烧录成功的上一次芯片编号
         public static int EncryLv = 0;                      //加密
-        public ushort DisorderEx = new UInt16();
+        public ushort DisorderEx = 0;
         public int ProgressBarvalue = 0;
         public int ProgressBarFail = 0;
         public string Version = "V1.10";
@@ -143,7 +143,7 @@ namespace BririFen
         private Core mCore;
         private CMSISDapBackend Backend;
         private CMSISDap DAP;
-        private uint WaitTimeOutMS = new uint();
+        private uint WaitTimeOutMS = 0;
 
         public int cmsis_dap_usb_interface = -1;    //接口
         ClassCmsisDap classCmsisDap = new ClassCmsisDap();  //接口
@@ -1400,9 +1400,8 @@ namespace BririFen
         }
         public byte Erase_By_Seg()
         {
-            TargetFile_SegProcess.SegsInfo segs = segsInfo;
             uint pageSize = Convert.ToUInt32(SelectedMCU.PageSize);
-            int segCount = segs.flashAddr.Count;
+            int segCount = segsInfo.flashAddr.Count;
             byte result = 0;
             uint lastPage = UInt32.MaxValue;
             uint erasedCount = 0;
@@ -1410,13 +1409,13 @@ namespace BririFen
             uint pageAddr = 0;
             for (int seg = 0; seg < segCount; seg++)
             {
-                totalPages += get_page_count_by_seg(segs.flashAddr[seg], segs.Len[seg], pageSize);
+                totalPages += get_page_count_by_seg(segsInfo.flashAddr[seg], segsInfo.Len[seg], pageSize);
             }
-            float step = (float)(10000u / totalPages);
+            float step = 10000u / totalPages;
             for (int seg = 0; seg < segCount; seg++)
             {
-                uint pageStart = segs.flashAddr[seg] / pageSize * pageSize;
-                uint pageCount = get_page_count_by_seg(segs.flashAddr[seg], segs.Len[seg], pageSize);
+                uint pageStart = segsInfo.flashAddr[seg] / pageSize * pageSize;
+                uint pageCount = get_page_count_by_seg(segsInfo.flashAddr[seg], segsInfo.Len[seg], pageSize);
                 for (uint page = 0; page < pageCount; page++)
                 {
                     erasedCount++;
@@ -1494,17 +1493,16 @@ namespace BririFen
         }
         public byte BlankCheck_By_Seg()
         {
-            TargetFile_SegProcess.SegsInfo segs = segsInfo;
             uint pageSize = Convert.ToUInt32(SelectedMCU.PageSize);
-            int segCount = segs.flashAddr.Count;
+            int segCount = segsInfo.flashAddr.Count;
             byte result = 1;
             byte isBlank = 0;
             int errAddr = 0;
             LogInfo("空白检查");
             for (int seg = 0; seg < segCount; seg++)
             {
-                uint pageStart = segs.flashAddr[seg] / pageSize * pageSize;
-                uint pageCount = get_page_count_by_seg(segs.flashAddr[seg], segs.Len[seg], pageSize);
+                uint pageStart = segsInfo.flashAddr[seg] / pageSize * pageSize;
+                uint pageCount = get_page_count_by_seg(segsInfo.flashAddr[seg], segsInfo.Len[seg], pageSize);
                 result = BlankCheck(pageStart, pageCount * pageSize, ref isBlank, ref errAddr);
                 if (isBlank == 0 || result != 0)
                 {
@@ -1583,13 +1581,13 @@ namespace BririFen
             for (int k = 0; k < 4; k++)
             {
                 AutoNumIn[k] = false;
-                long byteAddr = (long)NumberAdderss + k;
+                long byteAddr = NumberAdderss + k;
                 for (int seg = 0; seg < segsInfo.Offset.Count; seg++)
                 {
-                    if (byteAddr >= segsInfo.flashAddr[seg] && byteAddr < (long)(segsInfo.flashAddr[seg] + segsInfo.Len[seg]))
+                    if (byteAddr >= segsInfo.flashAddr[seg] && byteAddr < segsInfo.flashAddr[seg] + segsInfo.Len[seg])
                     {
                         AutoNumIn[k] = true;
-                        HexData[(long)(NumberAdderss - segsInfo.flashAddr[seg] + segsInfo.Offset[seg]) + k] = numberBytes[k];
+                        HexData[NumberAdderss - segsInfo.flashAddr[seg] + segsInfo.Offset[seg] + k] = numberBytes[k];
                         break;
                     }
                 }
@@ -1635,10 +1633,8 @@ namespace BririFen
         }
         public byte Write_By_Seg(string mcuType)
         {
-            TargetFile_SegProcess.SegsInfo segs = segsInfo;
-            byte[] fileData = HexData;
             uint packetSize = SelectedMCU.WritePacketSize;
-            int segCount = segs.flashAddr.Count;
+            int segCount = segsInfo.flashAddr.Count;
             byte[] segData = new byte[1];
             uint packetCount = 0;
             byte result = 0;
@@ -1646,32 +1642,32 @@ namespace BririFen
             LogInfo("开始编程！");
             for (int seg = 0; seg < segCount; seg++)
             {
-                if (segs.Len[seg] > packetSize)
+                if (segsInfo.Len[seg] > packetSize)
                 {
-                    packetCount += (segs.Len[seg] - 1) / packetSize + 1;
+                    packetCount += (segsInfo.Len[seg] - 1) / packetSize + 1;
                 }
                 else
                 {
                     packetCount++;
                 }
             }
-            float step = (float)(45000u / packetCount);
+            float step = 45000u / packetCount;
             uint progressBase = 25;
             for (int seg = 0; seg < segCount; seg++)
             {
-                if (segData.Length != segs.Len[seg])
+                if (segData.Length != segsInfo.Len[seg])
                 {
-                    Array.Resize(ref segData, (int)segs.Len[seg]);
+                    Array.Resize(ref segData, (int)segsInfo.Len[seg]);
                 }
-                Array.Copy(fileData, (long)segs.Offset[seg], segData, 0L, (long)segs.Len[seg]);
+                Array.Copy(HexData, segsInfo.Offset[seg], segData, 0L, segsInfo.Len[seg]);
                 switch (mcuType)
                 {
                     case "Normal":
-                        result = Write(segs.flashAddr[seg], segData);
+                        result = Write(segsInfo.flashAddr[seg], segData);
                         break;
                     case "M010":
                     case "M012":
-                        result = M010M012_Write(segData, segs.flashAddr[seg], mcuType);
+                        result = M010M012_Write(segData, segsInfo.flashAddr[seg], mcuType);
                         break;
                     case "L022":
                         break;
@@ -1787,10 +1783,9 @@ namespace BririFen
         }
         public byte CheckSum_By_Seg(string mcuType)
         {
-            TargetFile_SegProcess.SegsInfo segs = segsInfo;
             ushort chipSum = 0;
             ushort fileSum = 0;
-            int segCount = segs.flashAddr.Count;
+            int segCount = segsInfo.flashAddr.Count;
             byte result = 0;
             ushort segSum = 0;
             switch (mcuType)
@@ -1798,7 +1793,7 @@ namespace BririFen
                 case "Normal":
                     for (int seg = 0; seg < segCount; seg++)
                     {
-                        result = Verify(segs.flashAddr[seg], segs.Len[seg], ref segSum);
+                        result = Verify(segsInfo.flashAddr[seg], segsInfo.Len[seg], ref segSum);
                         chipSum += segSum;
                     }
                     fileSum += CheckSumUInt16(HexData, 0, HexData.Length);
@@ -1806,7 +1801,7 @@ namespace BririFen
                 case "M010":
                     for (int seg = 0; seg < segCount; seg++)
                     {
-                        result = Verify(segs.flashAddr[seg], segs.Len[seg], ref segSum);
+                        result = Verify(segsInfo.flashAddr[seg], segsInfo.Len[seg], ref segSum);
                         chipSum += segSum;
                     }
                     chipSum -= (ushort)M010_AutoNum_Area_CheckSum();
@@ -1815,7 +1810,7 @@ namespace BririFen
                 case "M012":
                     for (int seg = 0; seg < segCount; seg++)
                     {
-                        result = Verify(segs.flashAddr[seg], segs.Len[seg], ref segSum);
+                        result = Verify(segsInfo.flashAddr[seg], segsInfo.Len[seg], ref segSum);
                         chipSum += segSum;
                     }
                     fileSum = CheckSumUInt16(HexData, 0, HexData.Length);
@@ -1823,10 +1818,10 @@ namespace BririFen
                 case "L022":
                     for (int seg = 0; seg < segCount; seg++)
                     {
-                        result = Verify(segs.flashAddr[seg], segs.Len[seg], ref segSum);
+                        result = Verify(segsInfo.flashAddr[seg], segsInfo.Len[seg], ref segSum);
                         chipSum += segSum;
-                        byte[] segData = new byte[(int)segs.Len[seg]];
-                        Array.ConstrainedCopy(HexData, (int)segs.Offset[seg], segData, 0, (int)segs.Len[seg]);
+                        byte[] segData = new byte[(int)segsInfo.Len[seg]];
+                        Array.ConstrainedCopy(HexData, (int)segsInfo.Offset[seg], segData, 0, (int)segsInfo.Len[seg]);
                         byte[] crc = Crc16Calc(segData, 0, segData.Length);
                         fileSum += (ushort)((crc[1] << 8) + crc[0]);
                     }
@@ -1836,7 +1831,7 @@ namespace BririFen
             {
                 if (chipSum == fileSum)
                 {
-                    LogInfo("验证成功，验证结果是：匹配(0x" + Convert.ToString((int)chipSum, 16).ToUpper().PadLeft(4, '0') + ")");
+                    LogInfo("验证成功，验证结果是：匹配(0x" + Convert.ToString(chipSum, 16).ToUpper().PadLeft(4, '0') + ")");
                     if (AutoNumIsChecked)
                     {
                         HistoryNumber = CurrentNumber;
@@ -1853,7 +1848,7 @@ namespace BririFen
                 }
                 else
                 {
-                    LogInfo("验证成功，验证结果是：不匹配" + Convert.ToString((int)chipSum, 16).ToUpper().PadLeft(4, '0') + "||" + Convert.ToString((int)fileSum, 16).ToUpper().PadLeft(4, '0'), InfoColor.Red);
+                    LogInfo("验证成功，验证结果是：不匹配" + Convert.ToString(chipSum, 16).ToUpper().PadLeft(4, '0') + "||" + Convert.ToString(fileSum, 16).ToUpper().PadLeft(4, '0'), InfoColor.Red);
                     RunErrorDisplay();
                     result = (byte)FrameStatus.VerifyFail;
                 }
@@ -1944,7 +1939,7 @@ namespace BririFen
                     }
                     if (chipSum == expectSum)
                     {
-                        LogInfo("自动编号：验证成功，验证结果是：匹配(0x" + Convert.ToString((int)expectSum, 16).ToUpper().PadLeft(4, '0') + ")");
+                        LogInfo("自动编号：验证成功，验证结果是：匹配(0x" + Convert.ToString(expectSum, 16).ToUpper().PadLeft(4, '0') + ")");
                     }
                     else
                     {
@@ -2691,11 +2686,10 @@ namespace BririFen
                                         /**************  枚举端点的各种数据 *********************/
                                         if (match)
                                         {
-                                            LibUsbDotNet.Info.UsbInterfaceInfo info = ui;
-                                            int interfaceNum = info.Number;
-                                            int ep_packetsize = info.Endpoints[0].MaxPacketSize;
-                                            int ep_out_addr = info.Endpoints[0].EndpointAddress;
-                                            int ep_in_addr = info.Endpoints[1].EndpointAddress;
+                                            int interfaceNum = ui.Number;
+                                            int ep_packetsize = ui.Endpoints[0].MaxPacketSize;
+                                            int ep_out_addr = ui.Endpoints[0].EndpointAddress;
+                                            int ep_in_addr = ui.Endpoints[1].EndpointAddress;
                                             int currentConfigValue = xdev.Configuration;
                                             if (max_config != currentConfigValue)
                                             {
@@ -2722,7 +2716,6 @@ namespace BririFen
                                         }
                                         /*************************开始配置CMSIS-DAP*****************************/
 
-                                        xdev = mDevList[Index];
 
                                         mCore = new Core();
                                         Backend = new CMSISDapBackend(xdev);
@@ -2730,19 +2723,19 @@ namespace BririFen
                                         /*******************************/
                                         if(DAP.Cmsis_dap_init() != 0)
                                         {
-                                            LogInfo("与设备失去连接！请重新启动！", InfoColor.Red); ;
+                                            LogInfo("与设备失去连接！请重新启动！", InfoColor.Red);
                                             return;
                                         }
                                         /**********************************/
                                         Button_AutoProg.IsEnabled = true;            //程序加载完毕，激活一键编程按钮
-                                        LogInfo("设备打开成功！"); ;
+                                        LogInfo("设备打开成功！");
                                         return;
                                     }
                                 }
                         }
                     }
                 }
-                LogInfo("设备打开失败！请检查设备，并升级固件到最新！"); ;
+                LogInfo("设备打开失败！请检查设备，并升级固件到最新！");
             }
             //*************断开设备连接********************************************
             else
@@ -2754,7 +2747,6 @@ namespace BririFen
         {
             int Index = cboDevices.SelectedIndex;
             IUsbDevice device = mDevList[Index];
-            LibUsbDotNet.Info.UsbConfigInfo configInfo = device.Configs[0];
             if(DAP.cmsis_dap_quit(device)==0)
             {
                 //更新Button信息
@@ -2767,11 +2759,11 @@ namespace BririFen
                     Button_Connect.Content = "连接";
                 }
                 Button_AutoProg.IsEnabled = false;
-                LogInfo("设备关闭！");; ;
+                LogInfo("设备关闭！");
             }
             else
             {
-                LogInfo("与CMSIS DAP连接异常！请重新启动！", InfoColor.Red); ;
+                LogInfo("与CMSIS DAP连接异常！请重新启动！", InfoColor.Red);
             }
         }
         private void Button_Click_AutoProg(object sender, RoutedEventArgs e)//检查文件路径
@@ -2800,7 +2792,7 @@ namespace BririFen
                         pAps[i].ap_num = (byte)i;
                         pAps[i].memaccess_tck = 0xFF;
                         pAps[i].tar_autoincr_block = 0x400;
-                        pAps[i].csw_default = (uint)ClassArmAdiv5.CSW_AHB_DEFAULT;
+                        pAps[i].csw_default = ClassArmAdiv5.CSW_AHB_DEFAULT;
                     }
                     mV5Dap = new Adiv5_dap(pAps);
 
@@ -2868,7 +2860,6 @@ namespace BririFen
                         segsInfo.CheckSum.Clear();
                         /* 加载Bin文件 */
                         BinProcess_obj.ReadBinFile(TextBox_HexFile.Text);
-                        HexData = new byte[BinProcess_obj.BinData.Length];
                         HexData = BinProcess_obj.BinData;
                         /* 写入起始地址 */
                         UInt32 BinStarAddr = 0x00000000;
@@ -3026,7 +3017,7 @@ namespace BririFen
                                 RunErrorDisplay();
                                 return;
                             }
-                            if ((StartNumber + ((UInt64)NumberLength * (UInt64)NumberInterval)) > 4294967295)
+                            if ((StartNumber + ((UInt64)NumberLength * NumberInterval)) > UInt32.MaxValue)
                             {
                                 LogInfo("错误: 编号(起始编号 + 编号次数 * 编号步进)不能大于0xFFFFFFFF，请重新填写", InfoColor.Red);
                                 TextBox_Interval.SelectAll();

@@ -123,7 +123,7 @@ namespace BririFen
 
 
             //下发Ram代码,执行下载命令
-            if (MainForm1.DowanloadRamCodeCMD(RamStart) != 0)
+            if (MainForm1.DownloadRamCodeCMD(RamStart) != 0)
             {
                 return;//连接失败后报错退出
             }
@@ -134,7 +134,7 @@ namespace BririFen
 
 
 
-            if (MainForm1.DowanLoadRamCodeDate(MainForm1.Crystal) != 0)
+            if (MainForm1.DownloadRamCodeData(MainForm1.Crystal) != 0)
             {
                 return;//连接失败后报错退出
             }
@@ -196,7 +196,7 @@ namespace BririFen
 
 
             //下发Ram代码,执行下载命令
-            if (MainForm1.DowanloadRamCodeCMD(RamStart) != 0)
+            if (MainForm1.DownloadRamCodeCMD(RamStart) != 0)
             {
                 return;//连接失败后报错退出
             }
@@ -204,7 +204,7 @@ namespace BririFen
 
 
             //下发Ram代码参数
-            if (MainForm1.DowanLoadRamCodeDate(MainForm1.Crystal) != 0)
+            if (MainForm1.DownloadRamCodeData(MainForm1.Crystal) != 0)
             {
                 return;//连接失败后报错退出
             }

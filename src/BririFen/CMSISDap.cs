@@ -92,7 +92,7 @@ namespace BririFen
 
             if (cmsis_dap_cmd(CMD_DAP_CONNECT, DAP_MODE_SWD) != 0 || mDap.packet_buffer[1] != DAP_MODE_SWD) return ERROR_FAIL;
             mDap.mode = DAP_MODE_SWD;
-            byte[] clock = BitConverter.GetBytes(mDap.speed_khz);               //DAP_SWJ_Clock 以 Hz 为单位
+            byte[] clock = BitConverter.GetBytes(mDap.speed_hz);               //DAP_SWJ_Clock 以 Hz 为单位
             if (cmsis_dap_cmd_status(CMD_DAP_SWJ_CLOCK, clock[0], clock[1], clock[2], clock[3]) != 0) return ERROR_FAIL;
             /* 空闲周期 0，WAIT 重试 64 次，匹配重试 0 次 */
             if (cmsis_dap_cmd_status(CMD_DAP_TFER_CONFIGURE, 0, 64, 0, 0, 0) != 0) return ERROR_FAIL;

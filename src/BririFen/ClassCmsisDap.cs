@@ -13,7 +13,7 @@ namespace BririFen
 
         public byte caps;
         public byte mode;
-        public uint speed_khz;
+        public uint speed_hz;
     };
     public class CMSISDapBackend
     {//使用USB通讯

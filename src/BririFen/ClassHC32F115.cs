@@ -63,9 +63,9 @@ namespace BririFen
             do
             {
                 MainWindow.MainForm1.ProgressBarvalue++;
-                if (MainWindow.MainForm1.DowanloadRamCodeCMD(0x20000000) != 0) return;
+                if (MainWindow.MainForm1.DownloadRamCodeCMD(0x20000000) != 0) return;
                 MainWindow.MainForm1.ProgressBarvalue++;// 2
-                if (MainWindow.MainForm1.DowanLoadRamCodeDate(MainWindow.MainForm1.Crystal) != 0) return;
+                if (MainWindow.MainForm1.DownloadRamCodeData(MainWindow.MainForm1.Crystal) != 0) return;
                 MainWindow.MainForm1.ProgressBarvalue++;// 3
                 if (MainWindow.MainForm1.ExecuteCMD() != 0) return;
                 MainWindow.MainForm1.ProgressBarvalue++;// 4
@@ -93,9 +93,9 @@ namespace BririFen
                 if (MainWindow.MainForm1.Connect010And020CMD() != 0) return;
                 MainWindow.MainForm1.ProgressBarvalue++;// 1
 
-                if (MainWindow.MainForm1.DowanloadRamCodeCMD(0x20000000) != 0) return;
+                if (MainWindow.MainForm1.DownloadRamCodeCMD(0x20000000) != 0) return;
                 MainWindow.MainForm1.ProgressBarvalue++;// 2
-                if (MainWindow.MainForm1.DowanLoadRamCodeDate(MainWindow.MainForm1.Crystal) != 0) return;
+                if (MainWindow.MainForm1.DownloadRamCodeData(MainWindow.MainForm1.Crystal) != 0) return;
                 MainWindow.MainForm1.ProgressBarvalue++;// 3
                 if (MainWindow.MainForm1.ExecuteCMD() != 0) return;
                 MainWindow.MainForm1.ProgressBarvalue++;// 4

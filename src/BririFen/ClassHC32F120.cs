@@ -47,9 +47,9 @@ namespace BririFen
         {
             MainWindow.MainForm1.ProgressBarvalue = 0;
             MainWindow.MainForm1.ProgressBarvalue++;
-            if (MainWindow.MainForm1.DowanloadRamCodeCMD(0x20000000) != 0) return;
+            if (MainWindow.MainForm1.DownloadRamCodeCMD(0x20000000) != 0) return;
             MainWindow.MainForm1.ProgressBarvalue++;
-            if (MainWindow.MainForm1.DowanLoadRamCodeDate(MainWindow.MainForm1.Crystal) != 0) return;
+            if (MainWindow.MainForm1.DownloadRamCodeData(MainWindow.MainForm1.Crystal) != 0) return;
             MainWindow.MainForm1.ProgressBarvalue++;
             if (MainWindow.MainForm1.ExecuteCMD() != 0) return;
             MainWindow.MainForm1.ProgressBarvalue++;
@@ -71,9 +71,9 @@ namespace BririFen
             MainWindow.MainForm1.ProgressBarvalue = 0;
             if (MainWindow.MainForm1.ConnectL012CMD() != 0) return;
             MainWindow.MainForm1.ProgressBarvalue++;
-            if (MainWindow.MainForm1.DowanloadRamCodeCMD(0x20000000) != 0) return;
+            if (MainWindow.MainForm1.DownloadRamCodeCMD(0x20000000) != 0) return;
             MainWindow.MainForm1.ProgressBarvalue++;
-            if (MainWindow.MainForm1.DowanLoadRamCodeDate(MainWindow.MainForm1.Crystal) != 0) return;
+            if (MainWindow.MainForm1.DownloadRamCodeData(MainWindow.MainForm1.Crystal) != 0) return;
             MainWindow.MainForm1.ProgressBarvalue++;
             if (MainWindow.MainForm1.ExecuteCMD() != 0) return;
             MainWindow.MainForm1.ProgressBarvalue++;

@@ -51,9 +51,9 @@ namespace BririFen
             MainWindow.MainForm1.ProgressBarvalue = 0;
             if (MainWindow.MainForm1.ConnectCMD() != 0) return;
             MainWindow.MainForm1.ProgressBarvalue++;
-            if (MainWindow.MainForm1.DowanloadRamCodeCMD(0x20000000) != 0) return;
+            if (MainWindow.MainForm1.DownloadRamCodeCMD(0x20000000) != 0) return;
             MainWindow.MainForm1.ProgressBarvalue++;
-            if (MainWindow.MainForm1.DowanLoadRamCodeDate(MainWindow.MainForm1.Crystal) != 0) return;
+            if (MainWindow.MainForm1.DownloadRamCodeData(MainWindow.MainForm1.Crystal) != 0) return;
             MainWindow.MainForm1.ProgressBarvalue++;
             if (MainWindow.MainForm1.ExecuteCMD() != 0) return;
             MainWindow.MainForm1.ProgressBarvalue++;
@@ -74,9 +74,9 @@ namespace BririFen
             MainWindow.MainForm1.ProgressBarvalue = 0;
             if (MainWindow.MainForm1.ConnectCMD() != 0) return;
             MainWindow.MainForm1.ProgressBarvalue++;
-            if (MainWindow.MainForm1.DowanloadRamCodeCMD(0x20000000) != 0) return;
+            if (MainWindow.MainForm1.DownloadRamCodeCMD(0x20000000) != 0) return;
             MainWindow.MainForm1.ProgressBarvalue++;
-            if (MainWindow.MainForm1.DowanLoadRamCodeDate(MainWindow.MainForm1.Crystal) != 0) return;
+            if (MainWindow.MainForm1.DownloadRamCodeData(MainWindow.MainForm1.Crystal) != 0) return;
             MainWindow.MainForm1.ProgressBarvalue++;
             if (MainWindow.MainForm1.ExecuteCMD() != 0) return;
             MainWindow.MainForm1.ProgressBarvalue++;

@@ -68,12 +68,12 @@ namespace BririFen
                 return;
             }
             MainWindow.MainForm1.ProgressBarvalue++;//进度条i=1
-            if (MainWindow.MainForm1.DowanloadRamCodeCMD(0x20000000) != 0)
+            if (MainWindow.MainForm1.DownloadRamCodeCMD(0x20000000) != 0)
             {
                 return;
             }
             MainWindow.MainForm1.ProgressBarvalue++;//进度条i=2
-            if (MainWindow.MainForm1.DowanLoadRamCodeDate(MainWindow.MainForm1.Crystal) != 0)
+            if (MainWindow.MainForm1.DownloadRamCodeData(MainWindow.MainForm1.Crystal) != 0)
             {
                 return;
             }
@@ -115,12 +115,12 @@ namespace BririFen
                 return;
             }
             MainWindow.MainForm1.ProgressBarvalue++;//进度条i=1
-            if (MainWindow.MainForm1.DowanloadRamCodeCMD(RamStart) != 0)
+            if (MainWindow.MainForm1.DownloadRamCodeCMD(RamStart) != 0)
             {
                 return;
             }
             MainWindow.MainForm1.ProgressBarvalue++;//进度条i=2
-            if (MainWindow.MainForm1.DowanLoadRamCodeDate(MainWindow.MainForm1.Crystal) != 0)
+            if (MainWindow.MainForm1.DownloadRamCodeData(MainWindow.MainForm1.Crystal) != 0)
             {
                 return;
             }

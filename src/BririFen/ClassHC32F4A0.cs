@@ -70,12 +70,12 @@ namespace BririFen
             }
             MainWindow.MainForm1.ProgressBarvalue++;
             //下载soft ram code 到芯片
-            if (MainWindow.MainForm1.DowanloadRamCodeCMD(0x20000000) != XHDLError.NO_ERR)
+            if (MainWindow.MainForm1.DownloadRamCodeCMD(0x20000000) != XHDLError.NO_ERR)
             {
                 return; //退出线程
             }
             MainWindow.MainForm1.ProgressBarvalue++;
-            if (MainWindow.MainForm1.DowanLoadRamCodeDate(MainWindow.MainForm1.Crystal) != XHDLError.NO_ERR)
+            if (MainWindow.MainForm1.DownloadRamCodeData(MainWindow.MainForm1.Crystal) != XHDLError.NO_ERR)
             {
                 return; //退出线程
             }
@@ -124,12 +124,12 @@ namespace BririFen
             }
             MainWindow.MainForm1.ProgressBarvalue++;
             //下载soft ram code 到芯片
-            if (MainWindow.MainForm1.DowanloadRamCodeCMD(RamStart) != XHDLError.NO_ERR)
+            if (MainWindow.MainForm1.DownloadRamCodeCMD(RamStart) != XHDLError.NO_ERR)
             {
                 return; //退出线程
             }
             MainWindow.MainForm1.ProgressBarvalue++;
-            if (MainWindow.MainForm1.DowanLoadRamCodeDate(MainWindow.MainForm1.Crystal)  != XHDLError.NO_ERR)
+            if (MainWindow.MainForm1.DownloadRamCodeData(MainWindow.MainForm1.Crystal)  != XHDLError.NO_ERR)
             {
                 return; //退出线程
             }

@@ -101,9 +101,9 @@ namespace BririFen
                     if (MainWindow.MainForm1.DecryptL022() != 0) return;
                     if (MainWindow.MainForm1.ConnectCMD() != 0) return;
                 }
-                if (MainWindow.MainForm1.DowanloadRamCodeCMD(0x20000000) != 0) return;
+                if (MainWindow.MainForm1.DownloadRamCodeCMD(0x20000000) != 0) return;
                 MainWindow.MainForm1.ProgressBarvalue++;// 2
-                if (MainWindow.MainForm1.DowanLoadRamCodeDate(0) != 0) return;
+                if (MainWindow.MainForm1.DownloadRamCodeData(0) != 0) return;
                 MainWindow.MainForm1.ProgressBarvalue++;// 3
                 if (MainWindow.MainForm1.ExecuteCMD() != 0) return;
                 MainWindow.MainForm1.ProgressBarvalue++;// 4

@@ -79,13 +79,13 @@ namespace BririFen
             }
             MainWindow.MainForm1.ProgressBarvalue++;
             //下载soft ram code 到芯片
-            if (MainWindow.MainForm1.DowanloadRamCodeCMD(0x20000000) != XHDLError.NO_ERR)
+            if (MainWindow.MainForm1.DownloadRamCodeCMD(0x20000000) != XHDLError.NO_ERR)
             {
                 return; //退出线程
             }
             MainWindow.MainForm1.ProgressBarvalue++;
             uint uCrystal = 0;
-            if (MainWindow.MainForm1.DowanLoadRamCodeDate(uCrystal) != XHDLError.NO_ERR)
+            if (MainWindow.MainForm1.DownloadRamCodeData(uCrystal) != XHDLError.NO_ERR)
             {
                 return; //退出线程
             }
@@ -137,13 +137,13 @@ namespace BririFen
                 return; //退出线程
             }
 
-            if (MainWindow.MainForm1.DowanloadRamCodeCMD(0x20000000) != XHDLError.NO_ERR)
+            if (MainWindow.MainForm1.DownloadRamCodeCMD(0x20000000) != XHDLError.NO_ERR)
             {
                 return; //退出线程
             }
             MainWindow.MainForm1.ProgressBarvalue++;
             uint uCrystal = 0;
-            if (MainWindow.MainForm1.DowanLoadRamCodeDate(uCrystal) != XHDLError.NO_ERR)
+            if (MainWindow.MainForm1.DownloadRamCodeData(uCrystal) != XHDLError.NO_ERR)
             {
                 return; //退出线程
             }

@@ -57,9 +57,9 @@ namespace BririFen
             {
                 MainWindow.MainForm1.ProgressBarvalue++;// 1
 
-                if (MainWindow.MainForm1.DowanloadRamCodeCMD(0x20000000) != 0) return;
+                if (MainWindow.MainForm1.DownloadRamCodeCMD(0x20000000) != 0) return;
                 MainWindow.MainForm1.ProgressBarvalue++;// 2
-                if (MainWindow.MainForm1.DowanLoadRamCodeDate(MainWindow.MainForm1.Crystal) != 0) return;
+                if (MainWindow.MainForm1.DownloadRamCodeData(MainWindow.MainForm1.Crystal) != 0) return;
                 MainWindow.MainForm1.ProgressBarvalue++;// 3
                 if (MainWindow.MainForm1.ExecuteCMD() != 0) return;
                 MainWindow.MainForm1.ProgressBarvalue++;// 4
@@ -97,9 +97,9 @@ namespace BririFen
                     if (MainWindow.MainForm1.ConnectCMD() != 0) return;
                 }
 
-                if (MainWindow.MainForm1.DowanloadRamCodeCMD(0x20000000) != 0) return;
+                if (MainWindow.MainForm1.DownloadRamCodeCMD(0x20000000) != 0) return;
                 MainWindow.MainForm1.ProgressBarvalue++;// 2
-                if (MainWindow.MainForm1.DowanLoadRamCodeDate(MainWindow.MainForm1.Crystal) != 0) return;
+                if (MainWindow.MainForm1.DownloadRamCodeData(MainWindow.MainForm1.Crystal) != 0) return;
                 MainWindow.MainForm1.ProgressBarvalue++;// 3
                 if (MainWindow.MainForm1.ExecuteCMD() != 0) return;
                 MainWindow.MainForm1.ProgressBarvalue++;// 4

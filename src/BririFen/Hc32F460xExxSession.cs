@@ -59,9 +59,9 @@ namespace BririFen
             MainWindow.MainForm1.ProgressBarvalue = 0;
             if (MainWindow.MainForm1.Connect010And020CMD() != 0) return;
             MainWindow.MainForm1.ProgressBarvalue++;
-            if (MainWindow.MainForm1.DowanloadRamCodeCMD(0x1FFF8000) != 0) return;
+            if (MainWindow.MainForm1.DownloadRamCodeCMD(0x1FFF8000) != 0) return;
             MainWindow.MainForm1.ProgressBarvalue++;
-            if (MainWindow.MainForm1.DowanLoadRamCodeDate(MainWindow.MainForm1.Crystal) != 0) return;
+            if (MainWindow.MainForm1.DownloadRamCodeData(MainWindow.MainForm1.Crystal) != 0) return;
             MainWindow.MainForm1.ProgressBarvalue++;
             if (MainWindow.MainForm1.ExecuteCMD() != 0) return;
             MainWindow.MainForm1.ProgressBarvalue++;
@@ -83,9 +83,9 @@ namespace BririFen
             MainWindow.MainForm1.ProgressBarvalue = 0;
             if (MainWindow.MainForm1.Connect010And020CMD() != 0) return;
             MainWindow.MainForm1.ProgressBarvalue++;
-            if (MainWindow.MainForm1.DowanloadRamCodeCMD(0x1FFF8000) != 0) return;
+            if (MainWindow.MainForm1.DownloadRamCodeCMD(0x1FFF8000) != 0) return;
             MainWindow.MainForm1.ProgressBarvalue++;
-            if (MainWindow.MainForm1.DowanLoadRamCodeDate(MainWindow.MainForm1.Crystal) != 0) return;
+            if (MainWindow.MainForm1.DownloadRamCodeData(MainWindow.MainForm1.Crystal) != 0) return;
             MainWindow.MainForm1.ProgressBarvalue++;
             if (MainWindow.MainForm1.ExecuteCMD() != 0) return;
             MainWindow.MainForm1.ProgressBarvalue++;

@@ -111,11 +111,11 @@ namespace BririFen
 
             //发送写RamCode命令
             MainForm1.ProgressBarvalue++;
-            if (MainForm1.DowanloadRamCodeCMD(0x20000000) != 0)
+            if (MainForm1.DownloadRamCodeCMD(0x20000000) != 0)
                 return;
             //发送RamCode数据
             MainForm1.ProgressBarvalue++;
-            if (MainForm1.DowanLoadRamCodeDate(0) != 0)
+            if (MainForm1.DownloadRamCodeData(0) != 0)
                 return;
 
             //发送跳转执行命令

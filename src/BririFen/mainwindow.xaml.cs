@@ -1252,7 +1252,7 @@ namespace BririFen
             mAdiV5.WriteTargetMemoeyData(mV5Dap.ap[0], 0x40002320, 0x1234CDEF);
             return 0;
         }
-        public byte DowanloadRamCodeCMD(uint ramCodeAddress)
+        public byte DownloadRamCodeCMD(uint ramCodeAddress)
         {
             if (mConnectMode != ConnectMode.SWD_M && mConnectMode != ConnectMode.Uart_M && mConnectMode != ConnectMode.Jtag_M)
             {
@@ -1260,7 +1260,7 @@ namespace BririFen
             }
             return 0;
         }
-        public byte DowanLoadRamCodeDate(uint crystal)
+        public byte DownloadRamCodeData(uint crystal)
         {
             byte[] ramCode = new byte[BinData.Length + 1];
             byte sum = CheckSum(BinData, 0, BinData.Length);
@@ -2642,19 +2642,19 @@ namespace BririFen
             {
                 if(Combobox_Clock.Text == "1M")
                 {
-                    classCmsisDap.speed_khz = 1000000;
+                    classCmsisDap.speed_hz = 1000000;
                 }
                 else if (Combobox_Clock.Text == "5M")
                 {
-                    classCmsisDap.speed_khz = 5000000;
+                    classCmsisDap.speed_hz = 5000000;
                 }
                 else if (Combobox_Clock.Text == "10M")
                 {
-                    classCmsisDap.speed_khz = 10000000;
+                    classCmsisDap.speed_hz = 10000000;
                 }
                 else
                 {
-                    classCmsisDap.speed_khz = 1000000;
+                    classCmsisDap.speed_hz = 1000000;
                 }
                 /********* get device & Config Info*********/
                 IUsbDevice xdev = mDevList[Index];

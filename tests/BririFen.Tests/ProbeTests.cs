@@ -10,7 +10,7 @@ namespace BririFen.Tests
     internal class Session
     {
         public readonly UsbDevice Device;
-        public readonly ClassCmsisDap CmsisDap = new ClassCmsisDap { speed_khz = 1000000 };
+        public readonly ClassCmsisDap CmsisDap = new ClassCmsisDap { speed_hz = 1000000 };
         public readonly CMSISDap DAP;
         public readonly ClassArmAdiv5 AdiV5;
         public readonly Adiv5_dap V5Dap;

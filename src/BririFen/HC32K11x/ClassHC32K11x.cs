@@ -76,11 +76,11 @@ namespace BririFen
             MainWindow.MainForm1.ProgressBarvalue++;
 
             /*发送031命令等待应答*/
-            if (MainWindow.MainForm1.DowanloadRamCodeCMD(0x20000000) != 0) { return; }
+            if (MainWindow.MainForm1.DownloadRamCodeCMD(0x20000000) != 0) { return; }
             MainWindow.MainForm1.ProgressBarvalue++;
 
             /*发送834000040000到芯片上等待应答*/
-            if (MainWindow.MainForm1.DowanLoadRamCodeDate(MainWindow.MainForm1.Crystal) != 0) { return; }
+            if (MainWindow.MainForm1.DownloadRamCodeData(MainWindow.MainForm1.Crystal) != 0) { return; }
             MainWindow.MainForm1.ProgressBarvalue++;
 
             /*发送080000010000000000100000到芯片上等待应答*/
@@ -113,11 +113,11 @@ namespace BririFen
             MainWindow.MainForm1.ProgressBarvalue++;
 
             /*发送031命令等待应答*/
-            if (MainWindow.MainForm1.DowanloadRamCodeCMD(0x20000000) != 0) { return; }
+            if (MainWindow.MainForm1.DownloadRamCodeCMD(0x20000000) != 0) { return; }
             MainWindow.MainForm1.ProgressBarvalue++;
 
             /*发送834000040000到芯片上等待应答*/
-            if (MainWindow.MainForm1.DowanLoadRamCodeDate(MainWindow.MainForm1.Crystal) != 0) { return; }
+            if (MainWindow.MainForm1.DownloadRamCodeData(MainWindow.MainForm1.Crystal) != 0) { return; }
             MainWindow.MainForm1.ProgressBarvalue++;
 
             /*发送080000010000000000100000到芯片上等待应答*/

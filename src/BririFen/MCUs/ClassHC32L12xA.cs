@@ -168,7 +168,7 @@ namespace BririFen
 
             }
 
-            ErrorCode = MainWindow.MainForm1.DowanloadRamCodeCMD(0x20000000);
+            ErrorCode = MainWindow.MainForm1.DownloadRamCodeCMD(0x20000000);
             if (ErrorCode != 0)
             {
                 return;
@@ -176,7 +176,7 @@ namespace BririFen
             MainWindow.MainForm1.ProgressBarvalue++;
 
             uint RamcodeAddress = 0x00000000;
-            ErrorCode = MainWindow.MainForm1.DowanLoadRamCodeDate(RamcodeAddress);
+            ErrorCode = MainWindow.MainForm1.DownloadRamCodeData(RamcodeAddress);
             if (ErrorCode != 0)
             {
                 return;

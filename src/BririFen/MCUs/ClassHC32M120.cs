@@ -70,14 +70,14 @@ namespace BririFen
             }
                 MainWindow.MainForm1.ProgressBarvalue++;
 
-            ErrorCode = MainWindow.MainForm1.DowanloadRamCodeCMD(0x20000000);
+            ErrorCode = MainWindow.MainForm1.DownloadRamCodeCMD(0x20000000);
             if (ErrorCode != 0)
             {
                 return;
             }
                 MainWindow.MainForm1.ProgressBarvalue++;
 
-            ErrorCode = MainWindow.MainForm1.DowanLoadRamCodeDate(MainWindow.MainForm1.Crystal);
+            ErrorCode = MainWindow.MainForm1.DownloadRamCodeData(MainWindow.MainForm1.Crystal);
             if (ErrorCode != 0)
             {
                 return;
@@ -130,14 +130,14 @@ namespace BririFen
             }
             MainWindow.MainForm1.ProgressBarvalue++;
 
-            ErrorCode = MainWindow.MainForm1.DowanloadRamCodeCMD(0x20000000);
+            ErrorCode = MainWindow.MainForm1.DownloadRamCodeCMD(0x20000000);
             if (ErrorCode != 0)
             {
                 return;
             }
             MainWindow.MainForm1.ProgressBarvalue++;
 
-            ErrorCode = MainWindow.MainForm1.DowanLoadRamCodeDate(MainWindow.MainForm1.Crystal);
+            ErrorCode = MainWindow.MainForm1.DownloadRamCodeData(MainWindow.MainForm1.Crystal);
             if (ErrorCode != 0)
             {
                 return;

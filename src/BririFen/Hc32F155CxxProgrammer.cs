@@ -83,7 +83,7 @@ namespace BririFen
         private void ConnectThreadBody()
         {
             MainWindow.MainForm1.Encrypted = false;
-            DateTime t1 = DateTime.Now;
+            DateTime start = DateTime.Now;
             MainWindow.MainForm1.ProgressBarvalue = 0;
 
             if (MainWindow.MainForm1.Connect010And020CMD() != 0) return;
@@ -110,11 +110,10 @@ namespace BririFen
             MainWindow.MainForm1.ProgressBarvalue = 90;
             if (MainWindow.MainForm1.EncryptProcess("042") != 0) return;
             MainWindow.MainForm1.ProgressBarvalue = 100;
-            DateTime t2 = DateTime.Now;
-            TimeSpan t4 = t2 - t1;  //时间间隔（t4.TotalMilliseconds）
-            string snd = (t4.TotalMilliseconds / 1000).ToString("0.00000", CultureInfo.InvariantCulture);
-            int index = snd.IndexOf(".");
-            MainWindow.MainForm1.LogInfo("连接时间" + snd.Substring(0, index + 3) + "秒。");
+            TimeSpan span = DateTime.Now - start;  //时间间隔
+            string seconds = (span.TotalMilliseconds / 1000).ToString("0.00000", CultureInfo.InvariantCulture);
+            int index = seconds.IndexOf(".");
+            MainWindow.MainForm1.LogInfo("连接时间" + seconds.Substring(0, index + 3) + "秒。");
             MainWindow.MainForm1.ConnectFinish();
         }
     }

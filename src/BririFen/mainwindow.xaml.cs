@@ -1791,6 +1791,7 @@ namespace BririFen
             switch (mcuType)
             {
                 case "Normal":
+                case "M012":
                     for (int seg = 0; seg < segCount; seg++)
                     {
                         result = Verify(segsInfo.flashAddr[seg], segsInfo.Len[seg], ref segSum);
@@ -1805,14 +1806,6 @@ namespace BririFen
                         chipSum += segSum;
                     }
                     chipSum -= (ushort)M010_AutoNum_Area_CheckSum();
-                    fileSum = CheckSumUInt16(HexData, 0, HexData.Length);
-                    break;
-                case "M012":
-                    for (int seg = 0; seg < segCount; seg++)
-                    {
-                        result = Verify(segsInfo.flashAddr[seg], segsInfo.Len[seg], ref segSum);
-                        chipSum += segSum;
-                    }
                     fileSum = CheckSumUInt16(HexData, 0, HexData.Length);
                     break;
                 case "L022":

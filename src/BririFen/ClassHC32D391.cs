@@ -126,7 +126,7 @@ namespace BririFen
                 TimeSpan timeSpanCount = System.DateTime.Now - dateBegin;
                 string TcountSeconds = (timeSpanCount.TotalMilliseconds/1000).ToString("0.000", System.Globalization.CultureInfo.InvariantCulture);
                 int pos = TcountSeconds.IndexOf(".");
-                MainWindow.MainForm1.LogInfo("连接时间" + TcountSeconds.Substring(0, Math.Min(pos + 3, TcountSeconds.Length)) + "秒。");
+                MainWindow.MainForm1.LogInfo("连接时间" + TcountSeconds.Substring(0, pos + 3) + "秒。");
              
             } while (false);
 

@@ -97,7 +97,7 @@ namespace BririFen
             TimeSpan ts = System.DateTime.Now - start;
             string TimeText = (ts.TotalMilliseconds / 1000.0).ToString("0.000", System.Globalization.CultureInfo.InvariantCulture);
             int nindexInt = TimeText.IndexOf(".");
-            MainWindow.MainForm1.LogInfo("连接时间" + TimeText.Substring(0, Math.Min(nindexInt + 3, TimeText.Length)) + "秒。");
+            MainWindow.MainForm1.LogInfo("连接时间" + TimeText.Substring(0, nindexInt + 3) + "秒。");
             MainWindow.MainForm1.ConnectFinish();
 
         }

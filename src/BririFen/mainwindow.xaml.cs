@@ -1507,7 +1507,7 @@ namespace BririFen
                 if (isBlank == 0 || result != 0)
                 {
                     RunErrorDisplay();
-                    return result;
+                    return result != 0 ? result : (byte)FrameStatus.BlankCheckFail;
                 }
             }
             LogInfo("空白检查成功！检查结果：空白");
@@ -1714,7 +1714,11 @@ namespace BririFen
                 {
                     if (ProtocolCmd(flashParam, 1000) == 0) break;
                 }
-                if (retry == 0) return 8;
+                if (retry == 0)
+                {
+                    Marshal.FreeHGlobal(bufferStart);
+                    return 8;
+                }
                 dataPtr += (int)bufSize;
                 writeAddr += bufSize;
                 flashParam.u32Addr = writeAddr;
@@ -1733,7 +1737,11 @@ namespace BririFen
                 {
                     if (ProtocolCmd(flashParam, 1000) == 0) break;
                 }
-                if (retry == 0) return 8;
+                if (retry == 0)
+                {
+                    Marshal.FreeHGlobal(bufferStart);
+                    return 8;
+                }
                 dataPtr += (int)wordBytes;
                 writeAddr += wordBytes;
             }
@@ -1795,6 +1803,7 @@ namespace BririFen
                     for (int seg = 0; seg < segCount; seg++)
                     {
                         result = Verify(segsInfo.flashAddr[seg], segsInfo.Len[seg], ref segSum);
+                        if (result != 0) break;
                         chipSum += segSum;
                     }
                     fileSum += CheckSumUInt16(HexData, 0, HexData.Length);
@@ -1803,6 +1812,7 @@ namespace BririFen
                     for (int seg = 0; seg < segCount; seg++)
                     {
                         result = Verify(segsInfo.flashAddr[seg], segsInfo.Len[seg], ref segSum);
+                        if (result != 0) break;
                         chipSum += segSum;
                     }
                     chipSum -= (ushort)M010_AutoNum_Area_CheckSum();
@@ -1812,6 +1822,7 @@ namespace BririFen
                     for (int seg = 0; seg < segCount; seg++)
                     {
                         result = Verify(segsInfo.flashAddr[seg], segsInfo.Len[seg], ref segSum);
+                        if (result != 0) break;
                         chipSum += segSum;
                         byte[] segData = new byte[(int)segsInfo.Len[seg]];
                         Array.ConstrainedCopy(HexData, (int)segsInfo.Offset[seg], segData, 0, (int)segsInfo.Len[seg]);
@@ -1875,11 +1886,13 @@ namespace BririFen
                 retry--;
                 if (retry == 0)
                 {
+                    Marshal.FreeHGlobal(buffer);
                     RunErrorDisplay();
                     return (byte)FrameStatus.VerifyFail;
                 }
             }
             result = ProtocolWaitAckTo(ref flashParam);
+            Marshal.FreeHGlobal(buffer);
             if (result == 0)
             {
                 u16Checksum = (ushort)flashParam.I32DataArr[0];
@@ -1937,6 +1950,8 @@ namespace BririFen
                     else
                     {
                         LogInfo("自动编号：验证成功，验证结果是：不匹配", InfoColor.Red);
+                        RunErrorDisplay();
+                        return (byte)FrameStatus.VerifyFail;
                     }
                 }
             }
@@ -2435,7 +2450,7 @@ namespace BririFen
                     break;
                 }
             }
-            if (GetTimeOutFlag(SwdFlashTime, WaitTimeOutMS)) return 5;
+            if (EXE_PASS != flag) return 5;     //超时未收到应答
             if (en_cmd_id.Read == pstcFlashParam.enCmdId)
             {
                 wordCount = pstcFlashParam.u32Len >> 2;
@@ -2728,6 +2743,7 @@ namespace BririFen
                         }
                     }
                 }
+                xdev.Close();
                 LogInfo("设备打开失败！请检查设备，并升级固件到最新！");
             }
             //*************断开设备连接********************************************
@@ -2835,8 +2851,8 @@ namespace BririFen
                         RunErrorDisplay();
                         return;
                     }
-                    string filter = Path.GetExtension(TextBox_HexFile.Text).Substring(1);
-                    if ((filter == "Hex") || (filter == "hex"))
+                    string filter = Path.GetExtension(TextBox_HexFile.Text).TrimStart('.').ToLowerInvariant();
+                    if (filter == "hex")
                     {
                         if (0 != file_processer.IntelHexFormatDecode(TextBox_HexFile.Text, ref HexData, segsInfo))
                         {
@@ -2845,7 +2861,7 @@ namespace BririFen
                             return;
                         }
                     }
-                    else if ((filter == "Bin") || (filter == "bin"))
+                    else if (filter == "bin")
                     {
                         segsInfo.flashAddr.Clear();
                         segsInfo.Offset.Clear();
@@ -2884,6 +2900,12 @@ namespace BririFen
                         segsInfo.CheckSum.Add (0);
                         for (UInt32 i = 0; i < HexData.Length; i++)
                             segsInfo.CheckSum[0] += Convert.ToUInt32(HexData[i]);
+                    }
+                    else
+                    {
+                        LogInfo("请选择Hex或Bin文件！", InfoColor.Red);
+                        RunErrorDisplay();
+                        return;
                     }
                     /* 核查文件大小 */
                     int segs_num = segsInfo.flashAddr.Count;
@@ -3172,8 +3194,8 @@ namespace BririFen
             if (file.ShowDialog() == true)
             {
                 TextBox_HexFile.Text = file.FileName;
-                string filter = Path.GetExtension(file.FileName).Substring(1);
-                if ((filter == "Hex") || (filter == "hex"))
+                string filter = Path.GetExtension(file.FileName).TrimStart('.').ToLowerInvariant();
+                if (filter == "hex")
                 {
                     if (0 != file_processer.IntelHexFormatDecode(TextBox_HexFile.Text, ref HexData, segsInfo))
                     {
@@ -3184,7 +3206,7 @@ namespace BririFen
                     HexEdit.FileName = TextBox_HexFile.Text;
                     TextBox_BinStarAddr.IsEnabled = false;
                 }
-                else if ((filter == "Bin") || (filter == "bin"))
+                else if (filter == "bin")
                 {
                     /* 加载bin文件 */
                     HexEdit.FileName = TextBox_HexFile.Text;

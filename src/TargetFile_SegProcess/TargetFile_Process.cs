@@ -104,7 +104,7 @@ namespace TargetFile_SegProcess
 
         public int IntelHexFormatDecode(string filename, ref byte[] dataArray, SegsInfo info)
         {
-            if (filename.Substring(filename.LastIndexOf(".") + 1) == "hex")
+            if (filename.Substring(filename.LastIndexOf(".") + 1).ToLowerInvariant() == "hex")
             {
                 uint baseAddrUpper16 = 0x00;
                 uint baseAddrLower16 = 0x00;
@@ -117,37 +117,45 @@ namespace TargetFile_SegProcess
                 if (decode_init(filename, info) != 0)
                     return 1;
 
-                while (true)
+                try
                 {
-                    string h = HexReader.ReadLine();
-                    if (h == null)
-                        break;
-                    else if (h.Substring(1, 8) == "00000001")
-                        break;
-                    if (h.Substring(0, 1) != ":")
-                        continue;
-
-                    if (h.Substring(8, 1) == "2")//Extended segment address record
-                        baseAddrUpper16 = (uint.Parse(h.Substring(9, h.Length - 11), number_style)) << 4;
-                    else if (h.Substring(8, 1) == "4")//Extended Linear Address Record
-                        baseAddrLower16 = (uint.Parse(h.Substring(9, h.Length - 11), number_style)) << 16;
-                    else if (h.Substring(8, 1) == "0" || h.Substring(8, 1) == "1")//Data or End
+                    while (true)
                     {
-                        prevCurLen = uint.Parse(h.Substring(3, 4), number_style);
-                        prevCurLen += baseAddrUpper16 + baseAddrLower16;
-                        if ((nSegNum == 0) || ((prevCurAddr + prevLen) != prevCurLen))
+                        string h = HexReader.ReadLine();
+                        if (h == null)
+                            break;
+                        else if (h.Length > 8 && h.Substring(1, 8) == "00000001")
+                            break;
+                        if (!h.StartsWith(":"))
+                            continue;
+
+                        if (h.Substring(8, 1) == "2")//Extended segment address record
+                            baseAddrUpper16 = (uint.Parse(h.Substring(9, h.Length - 11), number_style)) << 4;
+                        else if (h.Substring(8, 1) == "4")//Extended Linear Address Record
+                            baseAddrLower16 = (uint.Parse(h.Substring(9, h.Length - 11), number_style)) << 16;
+                        else if (h.Substring(8, 1) == "0" || h.Substring(8, 1) == "1")//Data or End
                         {
-                            decode_info(prevCurLen, prevCurAddr, prevLen, info, nSegNum);
-                            nSegNum++;
+                            prevCurLen = uint.Parse(h.Substring(3, 4), number_style);
+                            prevCurLen += baseAddrUpper16 + baseAddrLower16;
+                            if ((nSegNum == 0) || ((prevCurAddr + prevLen) != prevCurLen))
+                            {
+                                decode_info(prevCurLen, prevCurAddr, prevLen, info, nSegNum);
+                                nSegNum++;
+                            }
+                            string s = h.Substring(9, h.Length - 11);
+                            decode_data(s, info, nSegNum - 1);
+                            len = (byte)(s.Length / 2);
+                            prevCurAddr = prevCurLen;
+                            prevLen = len;
                         }
-                        string s = h.Substring(9, h.Length - 11);
-                        decode_data(s, info, nSegNum - 1);
-                        len = (byte)(s.Length / 2);
-                        prevCurAddr = prevCurLen;
-                        prevLen = len;
                     }
+                    info.Len.Add(prevCurLen + len - info.flashAddr[info.flashAddr.Count() - 1]);//get last segment len;
                 }
-                info.Len.Add(prevCurLen + len - info.flashAddr[info.flashAddr.Count() - 1]);//get last segment len;
+                catch
+                {
+                    decode_uninit();
+                    return 1;
+                }
                 dataArray = lbyData.ToArray();
                 decode_uninit();
             }
@@ -186,32 +194,40 @@ namespace TargetFile_SegProcess
             if (decode_init(filename, info) != 0)
                 return 1;
 
-            while (true)
+            try
             {
-                string h = HexReader.ReadLine();
-                if (h == null)
-                    break;
-                else if (h.Substring(0, 1) != "S")
-                    continue;
-
-                uint type = uint.Parse(h.Substring(1, 1), number_style);
-                if ((type_addrlen = srec_get_charaddrlen(type)) < 0)
-                    continue; //无效的记录
-
-                curAddr = uint.Parse(h.Substring(4, type_addrlen), number_style);
-                if ((nSegNum == 0) || ((prevCurAddr + prevLen) != curAddr))
+                while (true)
                 {
-                    decode_info(curAddr, prevCurAddr, prevLen, info, nSegNum);
-                    nSegNum++;
-                }
-                string s = h.Substring(4 + type_addrlen, h.Length - type_addrlen - 6);
-                decode_data(s, info, nSegNum - 1);
-                len = (byte)(s.Length / 2);
-                prevCurAddr = curAddr;
-                prevLen = len;
-            }
+                    string h = HexReader.ReadLine();
+                    if (h == null)
+                        break;
+                    else if (!h.StartsWith("S"))
+                        continue;
 
-            info.Len.Add(curAddr + len - info.flashAddr[info.flashAddr.Count() - 1]);//get last segment len;
+                    uint type = uint.Parse(h.Substring(1, 1), number_style);
+                    if ((type_addrlen = srec_get_charaddrlen(type)) < 0)
+                        continue; //无效的记录
+
+                    curAddr = uint.Parse(h.Substring(4, type_addrlen), number_style);
+                    if ((nSegNum == 0) || ((prevCurAddr + prevLen) != curAddr))
+                    {
+                        decode_info(curAddr, prevCurAddr, prevLen, info, nSegNum);
+                        nSegNum++;
+                    }
+                    string s = h.Substring(4 + type_addrlen, h.Length - type_addrlen - 6);
+                    decode_data(s, info, nSegNum - 1);
+                    len = (byte)(s.Length / 2);
+                    prevCurAddr = curAddr;
+                    prevLen = len;
+                }
+
+                info.Len.Add(curAddr + len - info.flashAddr[info.flashAddr.Count() - 1]);//get last segment len;
+            }
+            catch
+            {
+                decode_uninit();
+                return 1;
+            }
             dataArray = lbyData.ToArray();
             decode_uninit();
             return 0;

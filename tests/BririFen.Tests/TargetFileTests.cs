@@ -47,6 +47,44 @@ namespace BririFen.Tests
         }
 
         [Fact]
+        public void UpperCaseHexWithBlankLinesDecodes()
+        {
+            byte[] bytes = { 0x11, 0x22, 0x33, 0x44 };
+            string path = TempFile(".HEX");
+            File.WriteAllLines(path, new[] { Record(0x0100, 0, bytes), "", ":00000001FF", "" });
+            byte[] data = new byte[1];
+            SegsInfo segs = new SegsInfo();
+            Assert.Equal(0, new TargetFile_Process().IntelHexFormatDecode(path, ref data, segs));
+            File.Delete(path);
+            Assert.Equal(new uint[] { 0x0100 }, segs.flashAddr);
+            Assert.Equal(bytes, data);
+        }
+
+        [Fact]
+        public void MalformedHexIsRefusedAndTheFileReleased()
+        {
+            string path = TempFile(".hex");
+            File.WriteAllLines(path, new[] { ":0400000011ZZ3344FF", ":00000001FF" });
+            byte[] data = new byte[1];
+            Assert.Equal(1, new TargetFile_Process().IntelHexFormatDecode(path, ref data, new SegsInfo()));
+            using (new FileStream(path, FileMode.Open, FileAccess.ReadWrite, FileShare.None)) { }
+            File.Delete(path);
+        }
+
+        [Fact]
+        public void SRecordWithABlankLineDecodes()
+        {
+            string path = TempFile(".s19");
+            File.WriteAllLines(path, new[] { "S00600004844521B", "", "S107100011223344FF", "", "S9031000EC" });
+            byte[] data = new byte[1];
+            SegsInfo segs = new SegsInfo();
+            Assert.Equal(0, new TargetFile_Process().MotorolaHexFormatDecode(path, ref data, segs));
+            File.Delete(path);
+            Assert.Equal(new uint[] { 0x1000 }, segs.flashAddr);
+            Assert.Equal(new byte[] { 0x11, 0x22, 0x33, 0x44 }, data);
+        }
+
+        [Fact]
         public void BinFileIsReadWhole()
         {
             string path = TempFile(".bin");

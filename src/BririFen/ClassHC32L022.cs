@@ -59,6 +59,7 @@ namespace BririFen
             if (MainWindow.MainForm1.ConnectCMD() != 0)
             {
                 MainWindow.MainForm1.ProgressBarvalue++;
+                return;
             }
 
             MainWindow.MainForm1.ProgressBarvalue++;
